@@ -1,0 +1,34 @@
+using System;
+using Futil;
+
+namespace Model
+{
+	public class Account
+	{
+		public Account()
+		{
+		}
+        [DbKey]
+		public Int64 ID{ set; get; }
+		public string ACCGUID{ set; get; }
+		public string BIGTYPE{ set; get; }
+		public string SMALLTYPE{ set; get; }
+		public string BOOKCODE{ set; get; }
+		public DateTime? WHENTIME{ set; get; }
+		public string CONTENT{ set; get; }
+		public string CONTENT2{ set; get; }
+		public string PERSONIDS{ set; get; }
+		public Int32? PLANID{ set; get; }
+		public Int32? MONEY{ set; get; }
+		public Int32? BALANCE{ set; get; }
+		public Int32? STAR{ set; get; }
+		public Int32? NOJRSZ{ set; get; }
+		public string AFFIXGUID{ set; get; }
+		public Int32? AUTHTYPE{ set; get; }
+		public Int32? ISDEFAULTAUTH{ set; get; }
+		public Int32? USERID{ set; get; }
+		public DateTime? ADDTIME{ set; get; }
+		public DateTime? EDITTIME{ set; get; }
+
+	}
+}
