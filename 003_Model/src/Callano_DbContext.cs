@@ -29,14 +29,14 @@ namespace Model
         public Callano_DbContext(String connectionString)
         {
             String fyydbType = ConfigurationManager.AppSettings["fyydbtype"];
-            DatabaseType dbType = DatabaseType.MySql;
+            DatabaseType dbType = DatabaseType.Mysql;
             if (fyydbType != null && fyydbType.Equals("sqlite"))
             {
                 dbType = DatabaseType.SQLite;
             }
 
-            base.ConnectionString=connectionString;
-		    base.DatabaseType= dbType;
+            this.Object.ConnectionString=connectionString;
+		    this.Object.DatabaseType= dbType;
             this.Accesslog.ConnectionString=connectionString;
 		    this.Accesslog.DatabaseType=dbType;
             this.Account.ConnectionString=connectionString;

@@ -10,7 +10,7 @@ namespace Galritix.Mysql
     internal class Manager<T> : Galritix.DBHandler<T>
     {
         MysqlHelper _MysqlHelper = new MysqlHelper();
-        public Manager(string connectionString,Futil.DatabaseType databaseType)
+        public Manager(string connectionString,DatabaseType databaseType)
             : base(databaseType) 
         {
             _MysqlHelper.ConnectionString = connectionString;

@@ -19,6 +19,7 @@ namespace Galritix.Sqlite
         public Manager(String connectionString, DatabaseType databaseType)
             : base(databaseType)
         {
+            _SqliteHelper.ConnectionString = connectionString;
         }
 
         #region 类实现了DBHandler的抽象方法
