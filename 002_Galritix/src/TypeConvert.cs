@@ -116,7 +116,7 @@ namespace Galritix
                     return MySql.Data.MySqlClient.MySqlDbType.String;
 
                 case "System.DateTime":
-                    return MySql.Data.MySqlClient.MySqlDbType.String;
+                    return MySql.Data.MySqlClient.MySqlDbType.DateTime;
 
                 case "System.Double":
                     return MySql.Data.MySqlClient.MySqlDbType.Double;
