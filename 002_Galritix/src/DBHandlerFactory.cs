@@ -28,16 +28,8 @@ namespace Galritix
         /// <returns>具体的数据访问层对象</returns>
         public static DBHandler<T> GetHandler<T>(String conection, DatabaseType databaseType)
         {
-             string connectionStr = "";
-            if(databaseType==DatabaseType.SqlServer)
-            {
-                connectionStr = ConfigurationManager.ConnectionStrings[conection].ConnectionString;
-            }
-            else
-            {
-                connectionStr = ConfigurationManager.AppSettings[conection];
-            }
-           
+            string connectionStr = GetConnectionString(conection, databaseType);
+
 
             switch (databaseType)
             {
@@ -66,10 +58,7 @@ namespace Galritix
         /// <returns>具体的数据访问层对象</returns>
         public static DBHandler<T> GetHandler<T>(String connectionString, DatabaseType databaseType, DbTransaction dbTransaction)
         {
-            if (databaseType == DatabaseType.SqlServer)
-            {
-                connectionString = ConfigurationManager.ConnectionStrings[connectionString].ConnectionString;
-            }
+            connectionString = GetConnectionString(connectionString, databaseType);
 
             switch (databaseType)
             {
@@ -85,6 +74,22 @@ namespace Galritix
                     return new Access.Manager<T>(connectionString, databaseType);
             }
             return null;
+        }
+
+        /// <summary>
+        /// 按配置名取连接字符串，SqlServer取ConnectionStrings，其他取AppSettings；没有此配置时传入的就是连接字符串
+        /// </summary>
+        /// <param name="conection">配置名或连接字符串</param>
+        /// <param name="databaseType">数据库类型</param>
+        /// <returns>连接字符串</returns>
+        private static string GetConnectionString(String conection, DatabaseType databaseType)
+        {
+            if (databaseType == DatabaseType.SqlServer)
+            {
+                ConnectionStringSettings setting = ConfigurationManager.ConnectionStrings[conection];
+                return setting == null ? conection : setting.ConnectionString;
+            }
+            return ConfigurationManager.AppSettings[conection] ?? conection;
         }
     }
 }
