@@ -17,23 +17,35 @@ namespace Galritix.Sqlite
         /// </summary>
         private const string ConnectionKey = "fyydbconn";
 
+        private static readonly object _RegisterLock = new object();
+        private static bool _FunctionsRegistered;
+
         /// <summary>
-        /// 注册本程序集中所有带[SQLiteFunction]特性的自定义函数(year、month、fetchdic等)，
+        /// 打开连接。第一次打开前注册本程序集中所有带[SQLiteFunction]特性的自定义函数(year、month、fetchdic等)，
         /// 之后打开的每个连接都可以使用这些函数。
         /// System.Data.SQLite只在第一次使用时扫描一次已加载的程序集，
         /// 如果那时本程序集还没有加载，这些函数就不会被注册，所以这里显式注册一次。
+        /// 不放在静态构造方法里：System.Data.SQLite绑定函数时会实例化fetchdic，进而构造本类。
         /// </summary>
-        static SqliteHelper()
+        private static void Open(SQLiteConnection conn)
         {
-            foreach (Type type in typeof(SqliteHelper).Assembly.GetTypes())
+            lock (_RegisterLock)
             {
-                if (typeof(SQLiteFunction).IsAssignableFrom(type)
-                    && !type.IsAbstract
-                    && type.IsDefined(typeof(SQLiteFunctionAttribute), false))
+                if (!_FunctionsRegistered)
                 {
-                    SQLiteFunction.RegisterFunction(type);
+                    foreach (Type type in typeof(SqliteHelper).Assembly.GetTypes())
+                    {
+                        if (typeof(SQLiteFunction).IsAssignableFrom(type)
+                            && !type.IsAbstract
+                            && type.IsDefined(typeof(SQLiteFunctionAttribute), false))
+                        {
+                            SQLiteFunction.RegisterFunction(type);
+                        }
+                    }
+                    _FunctionsRegistered = true;
                 }
             }
+            conn.Open();
         }
 
         /// <summary>
@@ -186,7 +198,7 @@ namespace Galritix.Sqlite
         {
             using (SQLiteConnection connection = new SQLiteConnection(ConnectionString))
             {
-                connection.Open();
+                Open(connection);
                 using (SQLiteTransaction trans = connection.BeginTransaction())
                 {
                     using (SQLiteCommand cmd = new SQLiteCommand())
@@ -236,7 +248,7 @@ namespace Galritix.Sqlite
         {
             if (conn.State != ConnectionState.Open)
             {
-                conn.Open();
+                Open(conn);
             }
             cmd.Connection = conn;
             cmd.CommandText = cmdText;
