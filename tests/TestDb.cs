@@ -44,6 +44,8 @@ namespace Tests
             }
             else
             {
+                // Set first: the first open builds fetchdic, whose helper keeps the setting it reads then.
+                Set(SqliteConn, Sqlite);
                 SQLiteConnection.ClearAllPools();
                 File.Delete(SqliteFile);
                 using (var conn = new SQLiteConnection(SqliteConn))
@@ -51,7 +53,6 @@ namespace Tests
                     conn.Open();
                     new SQLiteCommand(schema, conn).ExecuteNonQuery();
                 }
-                Set(SqliteConn, Sqlite);
             }
         }
 
