@@ -149,14 +149,14 @@ namespace Tests
             AddLogs();
             for (int i = 0; i < 18; i++)
             {
-                AddLog(1, "localhost/portal.html", 1, "10.0.0.9", new DateTime(2024, 2, 1));
+                AddLog(1, i == 0 ? "localhost/diarylist.html" : "localhost/portal.html", 1, "10.0.0.9", new DateTime(2024, 2, 1));
             }
 
             var page1 = b.Json("optype=fetchloglist");
             Site.Ok(page1);
             Assert.Equal(new[] { 22, 21 }, new[] { (int)page1["Total"], (int)page1["PageSize"] });
             Assert.Equal(Enumerable.Range(6, 18).Reverse().Concat(new[] { 4, 3, 2 }), page1["Data"].Select(x => (int)x["ID"]));
-            Assert.Equal(new[] { "我的桌面页面", "其他", "日志编辑", "计划列表页面" }, Site.Strings(page1["Data"], "PAGENAME").Skip(17));
+            Assert.Equal(new[] { "日志列表页面", "其他", "日志编辑", "计划列表页面" }, Site.Strings(page1["Data"], "PAGENAME").Skip(17));
             var page2 = b.Json("optype=fetchloglist&PAGEINDEX=2");
             Assert.Equal(new[] { "日志新建页面" }, Site.Strings(page2["Data"], "PAGENAME"));
         }

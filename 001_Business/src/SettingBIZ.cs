@@ -559,22 +559,22 @@ namespace Business
             one.Name = "日志删除";
             urllist.Add(one);
             one = new Key();
-            one.Code = "diarycld.html";
+            one.Code = "/diarycld.html";
             one.Name = "日志日历页面";
             urllist.Add(one);
 
             one = new Key();
-            one.Code = "diaryimport.html";
+            one.Code = "/diaryimport.html";
             one.Name = "日志导入页面";
             urllist.Add(one);
 
             one = new Key();
-            one.Code = "diarylist.html";
+            one.Code = "/diarylist.html";
             one.Name = "日志列表页面";
             urllist.Add(one);
 
             one = new Key();
-            one.Code = "diarytimeline.html";
+            one.Code = "/diarytimeline.html";
             one.Name = "日志时间线页面";
             urllist.Add(one);
 
@@ -664,7 +664,7 @@ namespace Business
             urllist.Add(one);
 
             one = new Key();
-            one.Code = "events/eventlist.html";
+            one.Code = "/biz/events/eventlist.html";
             one.Name = "事件列表页面";
             urllist.Add(one);
 
