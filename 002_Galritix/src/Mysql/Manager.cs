@@ -94,7 +94,7 @@ namespace Galritix.Mysql
                 {
                     fieldhelper.FieldTypeName = "string";
                 }
-                else if (sqltype.IndexOf("longtext") > -1)
+                else if (sqltype.IndexOf("text") > -1)
                 {
                     fieldhelper.FieldTypeName = "string";
                 }
