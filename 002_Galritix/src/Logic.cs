@@ -192,7 +192,7 @@ namespace Galritix
         {
             // The handler is created with the caller's transaction, so the statement runs inside
             // it rather than on its own.
-            ExecuteResult er = DBHandlerFactory.GetHandler<T>(ConnectionString, DatabaseType, dbTransaction).ExecuteSQLWithResult(sql);
+            ExecuteResult er = DBHandlerFactory.GetHandler<T>(ConnectionString, DatabaseType, dbTransaction).ExecuteSQLWithResult(sql, null);
 
             // Puts the same transaction back on the result so the caller can pass it straight to
             // the next ...WithTrans call.
