@@ -92,6 +92,7 @@ namespace Galritix
                     return DatabaseType.Oracle;
                 case "odbc":
                     return DatabaseType.ODBC;
+                case "access":
                 case "oledb":
                     return DatabaseType.OLEDB;
                 case "sqlite":
