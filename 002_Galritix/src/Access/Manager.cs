@@ -48,7 +48,7 @@ namespace Galritix.Access
 			{
 				null, 
 				null, 
-				this._TableName
+				tblname
 			});
             List<FieldClass> rList = new List<FieldClass>();
             DataRow[] array = dataRows;
@@ -62,6 +62,7 @@ namespace Galritix.Access
                 fieldInfo.FieldCNName = dataRow["DESCRIPTION"].ToString();
                 fieldInfo.FieldName = dataRow["COLUMN_NAME"].ToString();
                 fieldInfo.FieldType = Convert.ToInt32(dataRow["DATA_TYPE"].ToString());
+                fieldInfo.FieldTypeName = TypeConvert.GetAccessCSharpType(fieldInfo.FieldType);
                 int num = (dataRow["CHARACTER_MAXIMUM_LENGTH"].ToString() == "") ? 0 : Convert.ToInt32(dataRow["CHARACTER_MAXIMUM_LENGTH"].ToString());
                 fieldInfo.FieldLength = num;
                 fieldInfo.Nullable = dataRow["IS_NULLABLE"].ToString().Equals("True");
