@@ -21,7 +21,6 @@ namespace Galritix.SqlServer
             sb.AppendLine("SELECT");
             sb.AppendLine("    t.name AS [表名],");
             sb.AppendLine("    ISNULL(CONVERT(nvarchar(4000), tp.value), N'') AS [表说明],");
-            sb.AppendLine("    c.column_id AS [字段序号],");
             sb.AppendLine("    c.name AS [字段名],");
             sb.AppendLine("    ISNULL(CONVERT(nvarchar(4000), cp.value), N'') AS [字段说明],");
             sb.AppendLine("    CASE WHEN c.is_identity = 1 OR pk.column_id IS NOT NULL THEN N'√' ELSE N'' END AS [标识],");
@@ -51,7 +50,6 @@ namespace Galritix.SqlServer
             sb.AppendLine("SELECT");
             sb.AppendLine("    d.name AS [表名],");
             sb.AppendLine("    ISNULL(CONVERT(nvarchar(4000), f.value), N'') AS [表说明],");
-            sb.AppendLine("    a.colorder AS [字段序号],");
             sb.AppendLine("    a.name AS [字段名],");
             sb.AppendLine("    ISNULL(CONVERT(nvarchar(4000), g.value), N'') AS [字段说明],");
             sb.AppendLine("    CASE WHEN COLUMNPROPERTY(a.id, a.name, 'IsIdentity') = 1 OR EXISTS (");
