@@ -21,7 +21,7 @@ namespace Tests
         public const string Sqlite = "sqlite";
 
         static readonly string Root = FindRoot();
-        static readonly string MySqlDb = Environment.GetEnvironmentVariable("TEST_DB_NAME") ?? "organiser_test";
+        public static readonly string MySqlDb = Environment.GetEnvironmentVariable("TEST_DB_NAME") ?? "organiser_test";
         static readonly string MySqlServer = "Data Source='127.0.0.1';User Id='organiser';Password='organiser';charset='utf8';";
         public static readonly string MySqlConn = "Database='" + MySqlDb + "';" + MySqlServer + "pooling=true;";
         public static readonly string SqliteFile = Path.Combine(Path.GetTempPath(), MySqlDb + ".db");
