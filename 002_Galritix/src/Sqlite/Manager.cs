@@ -48,7 +48,7 @@ namespace Galritix.Sqlite
         public override List<TableClass> GetDbTableList(string dbname)
         {
             List<TableClass> tblList = new List<TableClass>();
-            string sql = "select name,tbl_name from sqlite_master where type='table' and name not like 'sqlite_%'";
+            string sql = "select name,tbl_name from sqlite_master where type='table'";
             foreach (DataRow dr in GetDataTable(sql).Rows)
             {
                 TableClass tbl = new TableClass();
