@@ -41,7 +41,7 @@ http {
 }
 CONF
 pkill -f "fastcgi-mono-server4.exe" || true
-[ -f build/nginx/nginx.pid ] && kill "$(cat build/nginx/nginx.pid)" 2>/dev/null || true
+pkill -f "nginx -c $root/build/nginx/nginx.conf" || true
 fastcgi-mono-server4 /applications=/:"$site"/ /socket=tcp:127.0.0.1:9000 > build/fastcgi.log 2>&1 &
 nginx -c "$root/build/nginx/nginx.conf" &
 echo "Serving http://127.0.0.1:8080/handler.ashx (demo / demo123)"
