@@ -40,18 +40,7 @@ namespace Galritix.SqlServer
             {
                 ds = new DataSet();
             }
-            using (SqlConnection connection = new SqlConnection(ConnectionString))
-            {
-                using (SqlCommand cmd = new SqlCommand())
-                {
-                    PrepareCommand(cmd, connection, null, CommandType.Text, sql, p);
-                    using (SqlDataAdapter da = new SqlDataAdapter(cmd))
-                    {
-                        da.Fill(ds);
-                    }
-                    cmd.Parameters.Clear();
-                }
-            }
+            Fill(ds, CommandType.Text, sql, p);
         }
 
         /// <summary>
@@ -63,18 +52,7 @@ namespace Galritix.SqlServer
         public DataSet RunProcedureGetDataSet(string procName, SqlParameter[] p)
         {
             DataSet ds = new DataSet();
-            using (SqlConnection connection = new SqlConnection(ConnectionString))
-            {
-                using (SqlCommand cmd = new SqlCommand())
-                {
-                    PrepareCommand(cmd, connection, null, CommandType.StoredProcedure, procName, p);
-                    using (SqlDataAdapter da = new SqlDataAdapter(cmd))
-                    {
-                        da.Fill(ds);
-                    }
-                    cmd.Parameters.Clear();
-                }
-            }
+            Fill(ds, CommandType.StoredProcedure, procName, p);
             return ds;
         }
 
@@ -190,28 +168,14 @@ namespace Galritix.SqlServer
         /// </summary>
         /// <param name="sql">SQL语句</param>
         /// <param name="p">参数数组，可以为null</param>
-        /// <param name="t">已开启的事务，必须是SqlTransaction</param>
+        /// <param name="t">已开启的SqlTransaction</param>
         /// <returns>受影响的行数</returns>
         public int ExcuteTransactionSQL(string sql, SqlParameter[] p, DbTransaction t)
         {
-            if (t == null)
-            {
-                throw new ArgumentNullException("t");
-            }
-            SqlTransaction trans = t as SqlTransaction;
-            if (trans == null)
-            {
-                throw new ArgumentException("事务必须是SqlTransaction", "t");
-            }
-            SqlConnection connection = trans.Connection;
-            if (connection == null)
-            {
-                throw new InvalidOperationException("事务已结束，没有可用的连接");
-            }
-
+            SqlTransaction trans = (SqlTransaction)t;
             using (SqlCommand cmd = new SqlCommand())
             {
-                PrepareCommand(cmd, connection, trans, CommandType.Text, sql, p);
+                PrepareCommand(cmd, trans.Connection, trans, CommandType.Text, sql, p);
                 int rows = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
                 return rows;
@@ -241,6 +205,25 @@ namespace Galritix.SqlServer
         #endregion
 
         #region 私有方法
+
+        /// <summary>
+        /// 新建连接执行查询或存储过程，结果填充到DataSet
+        /// </summary>
+        private void Fill(DataSet ds, CommandType cmdType, string cmdText, SqlParameter[] p)
+        {
+            using (SqlConnection connection = new SqlConnection(ConnectionString))
+            {
+                using (SqlCommand cmd = new SqlCommand())
+                {
+                    PrepareCommand(cmd, connection, null, cmdType, cmdText, p);
+                    using (SqlDataAdapter da = new SqlDataAdapter(cmd))
+                    {
+                        da.Fill(ds);
+                    }
+                    cmd.Parameters.Clear();
+                }
+            }
+        }
 
         /// <summary>
         /// 准备执行一个命令：打开连接，设置命令文本、类型、事务和参数
