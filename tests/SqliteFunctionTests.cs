@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Runtime.CompilerServices;
 using Galritix.Sqlite;
 using Model;
 using Xunit;
@@ -18,9 +19,20 @@ namespace Tests
             var t = db.Dictype.Insert(new Dictype() { DICTYPE_CODE = "color", DICTYPE_NAME = "Colour" });
             db.Dic.Insert(new Dic() { DICTYPEID = t.ID, USERID = 5, ISSYS = 0, DICCODE = "r", DICNAME = "red" });
             db.Dic.Insert(new Dic() { DICTYPEID = t.ID, USERID = 9, ISSYS = 1, DICCODE = "g", DICNAME = "green" });
-            fetchdic._IsLoad = true;
+            Reload();
             DataTable dt = db.FetchBaseDbLogic().FetchDataTable("select " + select);
             return dt.Rows[0].ItemArray;
+        }
+
+        /// <summary>
+        /// fetchdic's helper reads the setting fyydbconn when the class is initialised, which Mono
+        /// may do when it compiles a method that touches the class. Kept out of Row (and not
+        /// inlined into it), so that happens only after Row has pointed the setting at SQLite.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void Reload()
+        {
+            fetchdic._IsLoad = true;
         }
 
         static string[] Text(object[] row)

@@ -44,7 +44,9 @@ namespace Tests
             }
             else
             {
-                // Set first: the first open builds fetchdic, whose helper keeps the setting it reads then.
+                // Set first: fetchdic's static helper keeps the setting it reads when the class is
+                // initialised, at the first open that binds the functions or earlier, when Mono
+                // compiles a method that touches the class.
                 Set(SqliteConn, Sqlite);
                 SQLiteConnection.ClearAllPools();
                 File.Delete(SqliteFile);
