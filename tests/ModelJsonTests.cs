@@ -63,5 +63,12 @@ namespace Tests
             Assert.Equal("超期30分钟|2", count(new TimeSpan(0, -30, -30)));
             Assert.Equal("到期|2", count(new TimeSpan(0, 0, 30)));
         }
+
+        [Fact]
+        public void ExtendedViewsKeepTheAttachments()
+        {
+            Assert.Equal("a1", new DocEX(new Doc() { TITLE = "t", AFFIXGUID = "a1" }).AFFIXGUID);
+            Assert.Equal("a2", new EventsEX(new Events() { CONTENT = "c", AFFIXGUID = "a2" }).AFFIXGUID);
+        }
     }
 }

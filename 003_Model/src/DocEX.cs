@@ -21,6 +21,7 @@ namespace Model
 			this.CONTENT2=doc.CONTENT2;
 			this.PLANID=doc.PLANID;
 			this.STAR=doc.STAR;
+			this.AFFIXGUID=doc.AFFIXGUID;
 			this.AUTHTYPE=doc.AUTHTYPE;
 			this.ISDEFAULTAUTH=doc.ISDEFAULTAUTH;
 			this.USERID=doc.USERID;

@@ -34,6 +34,7 @@ namespace Model
             this.PERSONIDS = events.PERSONIDS;
             this.PLANID = events.PLANID;
             this.STAR = events.STAR;
+            this.AFFIXGUID = events.AFFIXGUID;
             this.AUTHTYPE = events.AUTHTYPE;
             this.ISDEFAULTAUTH = events.ISDEFAULTAUTH;
             this.USERID = events.USERID;
