@@ -1,6 +1,8 @@
 using System;
+using System.Data;
 using System.Linq;
 using Futil;
+using Galritix;
 using Model;
 using Xunit;
 
@@ -201,6 +203,31 @@ namespace Tests
             Assert.Equal(new[] { "c3", "c4" }, page(2));
             Assert.Equal(new[] { "c5" }, page(3));
             Assert.Empty(page(4));
+        }
+
+        [Fact]
+        public void KeysBeyondInt32()
+        {
+            var db = Db(TestDb.MySql);
+            Assert.True(db.FetchBaseDbLogic().ExecuteSQLWithResult("insert into suggestion (ID, USERNAME, CONTENT) values (3000000000, 'ann', 'one')").Success);
+            var s = db.Suggestion.Fetch(new Suggestion() { ID = 3000000000 });
+            Assert.Equal("one", s.CONTENT);
+            var er = db.Suggestion.Insert(new Suggestion() { ID = 3000000000, USERNAME = "bob", CONTENT = "two" });
+            Assert.True(er.Success, er.ResultString);
+            Assert.Equal("two", db.Suggestion.Fetch(3000000001).CONTENT);
+        }
+
+        [Fact]
+        public void BitColumnsFillIntProperties()
+        {
+            var t = new DataTable();
+            t.Columns.Add("ID", typeof(long));
+            t.Columns.Add("NAME");
+            t.Columns.Add("QTY", typeof(bool));
+            t.Columns.Add("MADE", typeof(DateTime));
+            var handler = DBHandlerFactory.GetHandler<Gadget>("fyydbconn", DatabaseType.Mysql);
+            Assert.Equal(1, handler.Fetch(t.Rows.Add(1L, "cog", true, DBNull.Value)).QTY);
+            Assert.Equal(0, handler.Fetch(t.Rows.Add(2L, "nut", false, DBNull.Value)).QTY);
         }
 
         [Fact]

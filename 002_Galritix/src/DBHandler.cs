@@ -321,7 +321,7 @@ namespace Galritix
                 if (oValue != null)
                 {
                     //判断类型，数值类型不能为最小值
-                    if (propName.IndexOf("int") > -1 && Convert.ToInt32(oValue) == int.MinValue)
+                    if (propName.IndexOf("int") > -1 && Convert.ToInt64(oValue) == int.MinValue)
                     {
                         oValue = null;
                     }
@@ -375,7 +375,7 @@ namespace Galritix
                 {
                     string typeStr = obj.GetType().ToString();
                     //主键如果是0值并且不是字符串的主键，不应该构造为where条件
-                    if (IsPrimaryKey(p.Name) && typeStr.IndexOf("System.String") == -1 && Convert.ToInt32(obj.ToString()) == 0)
+                    if (IsPrimaryKey(p.Name) && typeStr.IndexOf("System.String") == -1 && obj.ToString().Equals("0"))
                     {
                         continue;
                     }
@@ -461,7 +461,7 @@ namespace Galritix
                 {
                     string typeStr = obj.GetType().ToString();
                     //主键如果是0值并且不是字符串的主键，不应该构造为where条件
-                    if (IsPrimaryKey(p.Name) && typeStr.IndexOf("System.String") == -1 && Convert.ToInt32(obj.ToString()) == 0)
+                    if (IsPrimaryKey(p.Name) && typeStr.IndexOf("System.String") == -1 && obj.ToString().Equals("0"))
                     {
                         continue;
                     }
@@ -917,9 +917,9 @@ namespace Galritix
                 {
                     pInfo.SetValue(oInstance, Convert.ToInt64(oData.ToString()), null);
                 }
-                else if (oData.GetType().ToString().Equals("system.boolean"))
+                else if (oData.GetType().ToString().Equals("System.Boolean") && objProType.IndexOf("System.Int32") > -1)
                 {
-                    oData = oData.ToString().Equals("true") ? 1 : 0;
+                    oData = oData.ToString().Equals("True") ? 1 : 0;
                     pInfo.SetValue(oInstance, oData, null);
                 }
                 else if (oData.GetType().ToString().ToLower().Equals("system.byte[]"))
