@@ -121,6 +121,12 @@ namespace Tests
             ExecuteResult er = elsewhere.ExecuteSQLWithConn(conn, "insert into suggestion(USERNAME,CONTENT) values('c','given')");
             Assert.True(er.Success, er.ResultString);
             Assert.Equal("given", Db().Suggestion.FetchList().Single().CONTENT);
+
+            // A handler keeps its own connection for its later calls.
+            var handler = DBHandlerFactory.GetHandler<Suggestion>("fyydbconn", elsewhere.DatabaseType);
+            string other = engine == TestDb.MySql ? TestDb.MySqlConn.Replace(TestDb.MySqlDb, "information_schema") : "Data Source=:memory:";
+            Assert.True(handler.ExecuteSQLWithConn(other, "select 1").Success);
+            Assert.Equal(1, handler.FetchCount(new Suggestion()));
         }
     }
 }

@@ -375,8 +375,7 @@ namespace Galritix.Mysql
             result.Sql = sql;
             try
             {
-                _MysqlHelper.ConnectionString = conn;
-                _MysqlHelper.ExecuteNonQuery(System.Data.CommandType.Text, sql, null);
+                new MysqlHelper { ConnectionString = conn }.ExecuteNonQuery(System.Data.CommandType.Text, sql, null);
             }
             catch (Exception ex)
             {

@@ -121,6 +121,7 @@ namespace Galritix.Mysql
             }
             catch(Exception ex)
             {
+                conn1.Close();
                 throw ex;
             }
         }
