@@ -376,7 +376,7 @@ namespace Business
             try
             {
                 //SQL
-                var sql = "select distinct '0' name,year(addtime) value from message where receiver_id="+SessionBIZ.FetchCurrUser().ID+" order by addtime desc";
+                var sql = "select distinct '0' name,year(addtime) value from message where receiver_id="+SessionBIZ.FetchCurrUser().ID+" order by value desc";
                 //查询
                 var list_all = ModelConvertHelper<IKey>.ConvertToModel(_Callano_DbContext.Message.FetchDataTable(sql)).ToList();
                 result.Data = list_all;
