@@ -81,6 +81,7 @@ namespace Tests
             var biz = new SettingBIZ();
             Assert.True(biz.SaveAuth("[{\"PERSONID\":1,\"OPTYPE\":1}]", 1, 1).Success);
             Assert.True(biz.SaveAuth("[{\"PERSONID\":2,\"OPTYPE\":1},{\"PERSONID\":3,\"OPTYPE\":1}]", 1, 1).Success);
+            Assert.ThrowsAny<System.Exception>(() => biz.SaveAuth("[{\"PERSONID\":1,\"OPTYPE\":", 1, 1));
 
             Assert.Equal(new[] { "Bob", "Cy" }, biz.Fetch_Auth_List(1, 1).Select(a => a.PERSONNAME));
             Assert.Empty(biz.FetchAuthList(1));

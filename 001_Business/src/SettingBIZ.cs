@@ -972,12 +972,14 @@ namespace Business
         #region 保存授权信息
         public Futil.ExecuteResult SaveAuth(string authjson,int datatype,int dataid)
         {
+            //先解析授权JSON，解析失败时不删除原有授权
+            var authlist = JsonHelper.DeserializeJsonToList<AUTH_JS_JSON>(authjson);
             var ex = DelAuth(datatype, dataid);
             if (!ex.Success)
             {
                 return ex;
             }
-            foreach (var auth in JsonHelper.DeserializeJsonToList<AUTH_JS_JSON>(authjson))
+            foreach (var auth in authlist)
             {
                 var bean = new Auth();
                 bean.PERSONID = auth.PERSONID;
