@@ -1,6 +1,8 @@
 using System.CodeDom.Compiler;
 using System.Data.Common;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Futil;
 using Galritix;
 using Microsoft.CSharp;
@@ -54,6 +56,23 @@ namespace Tests
             var options = new CompilerParameters(new[] { "System.dll", "System.Core.dll", "System.Data.dll", typeof(DbInfo).Assembly.Location, typeof(DataClassMapper).Assembly.Location });
             var result = new CSharpCodeProvider().CompileAssemblyFromSource(options, sources);
             Assert.Empty(result.Errors.Cast<CompilerError>().Select(e => e.ToString()));
+        }
+
+        [Fact]
+        public void SqlServerTypesAndLiteralsOfTypeConvert()
+        {
+            Assert.Equal(new[] { "long", "bool", "System.Byte[]", "Object", "Object" },
+                new[] { "bigint", "bit", "timestamp", "Variant", "sql_variant" }.Select(TypeConvert.GetSqlserverCSharpType));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.5", TypeConvert.GetRealVal(1.5));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         // 2. The ...WithTrans calls, given the setting name

@@ -243,13 +243,13 @@ namespace Galritix
                     csharp = "string";
                     break;
                 case "bigint":
-                    csharp = "int";
+                    csharp = "long";
                     break;
                 case "binary":
                     csharp = "System.Byte[]";
                     break;
                 case "bit":
-                    csharp = "boolean";
+                    csharp = "bool";
                     break;
                 case "char":
                     csharp = "string";
@@ -294,7 +294,7 @@ namespace Galritix
                     csharp = "System.Decimal";
                     break;
                 case "timestamp":
-                    csharp = "DateTime";
+                    csharp = "System.Byte[]";
                     break;
                 case "tinyint":
                     csharp = "System.Byte";
@@ -308,7 +308,8 @@ namespace Galritix
                 case "varchar":
                     csharp = "string";
                     break;
-                case "Variant":
+                case "variant":
+                case "sql_variant":
                     csharp = "Object";
                     break;
                 // Every unlisted SQL Server type name becomes "string", unlike the Access mapping,
@@ -482,11 +483,11 @@ namespace Galritix
             }
             System.Data.DbType dbType = TypeConvert.GetDbType(valObj);
 
-            // Only Int32 and Double are written without quotes, so 5 gives 5; a long 5 is typed
-            // String by GetDbType and becomes '5'.
+            // Only Int32 and Double are written without quotes and in the invariant culture, so 5
+            // gives 5 and 1.5 gives 1.5; a long 5 is typed String by GetDbType and becomes '5'.
             if ((dbType == DbType.Int32) || (dbType == DbType.Double))
             {
-                return valObj.ToString();
+                return Convert.ToString(valObj, System.Globalization.CultureInfo.InvariantCulture);
             }
             // Doubles every single quote and wraps the text in quotes, so O'Neil becomes
             // 'O''Neil'; a DateTime is quoted through its culture-dependent ToString() text.
