@@ -64,14 +64,15 @@ namespace Galritix.SqlServer
         {
             
             string ver = GetDataObject("select @@VERSION").ToString();
-            string sql = (ver.IndexOf("2005") >= 0 || ver.IndexOf("2008") >= 0) ? SqlServerUtil.getTableSQL_2005() : SqlServerUtil.getTableSQL_2000();
+            // 只有2000版(版本号8.00)没有sys.*视图，2005及以后的版本都用2005的语句
+            string sql = ver.IndexOf("- 8.00.") < 0 ? SqlServerUtil.getTableSQL_2005() : SqlServerUtil.getTableSQL_2000();
             return GetDataTable(sql);
         }
         public override List<TableClass> GetDbTableList(string dbname)
         {
             List<TableClass> tblist = new List<TableClass>();
             string ver = GetDataObject("select @@VERSION").ToString();
-            string sql =( ver.IndexOf("2005")>=0 || ver.IndexOf("2008")>=0)?SqlServerUtil.getDatabaseSQL_2005():SqlServerUtil.getDatabaseSQL_2000();
+            string sql = ver.IndexOf("- 8.00.") < 0 ? SqlServerUtil.getDatabaseSQL_2005() : SqlServerUtil.getDatabaseSQL_2000();
             foreach (DataRow dr in GetDataTable(sql).Rows)
             {
                 TableClass tc = new TableClass();
@@ -89,7 +90,7 @@ namespace Galritix.SqlServer
         {
 
             string ver = GetDataObject("select @@VERSION").ToString();
-            string sql = (ver.IndexOf("2005") >= 0 || ver.IndexOf("2008") >= 0) ? SqlServerUtil.getTableSQL_2005() : SqlServerUtil.getTableSQL_2000();
+            string sql = ver.IndexOf("- 8.00.") < 0 ? SqlServerUtil.getTableSQL_2005() : SqlServerUtil.getTableSQL_2000();
             DataRow[] rows = GetDataTable(sql).Select("表名='" + tblname + "'");
             List<FieldClass> flist = new List<FieldClass>();
             FieldClass fieldClass;
@@ -179,6 +180,10 @@ namespace Galritix.SqlServer
                         fieldClass.FieldTypeName += "?";
                     }
                 }
+                else
+                {
+                    fieldClass.FieldTypeName = TypeConvert.GetSqlserverCSharpType(type);
+                }
                 flist.Add(fieldClass);
             }
             return flist;
@@ -228,8 +233,11 @@ namespace Galritix.SqlServer
         }
         public override ExecuteResult ModifyTable(string oldTableName, string newTableName)
         {
-            string sql = "ALTER  TABLE " + oldTableName + " RENAME TO " + newTableName;
-            return ExecuteSQLWithResult(sql);
+            // SqlServer用sp_rename改表名
+            NHashtable ht = new NHashtable();
+            ht.Add("objname", oldTableName);
+            ht.Add("newname", newTableName);
+            return ExecuteSQLWithResult("EXEC sp_rename @objname, @newname", ht);
         }
         public override ExecuteResult CreateField(FieldClass field)
         {
@@ -262,22 +270,39 @@ namespace Galritix.SqlServer
                 {
 
                     case "System.Int64":
-                        type= "INT";
+                    case "System.Nullable`1[System.Int64]":
+                        type= "BIGINT";
                         break;
                     case "System.Int32":
+                    case "System.Nullable`1[System.Int32]":
                         type = "INT";
                         break;
                     case "System.String":
                         type = "VARCHAR(200)";
                         break;
                     case "System.DateTime":
+                    case "System.Nullable`1[System.DateTime]":
                         type = "DATETIME";
                         break;
                     case "System.Double":
-                        type = "DECIMAL";
+                    case "System.Nullable`1[System.Double]":
+                        type = "FLOAT";
+                        break;
+                    case "System.Boolean":
+                    case "System.Nullable`1[System.Boolean]":
+                        type = "BIT";
+                        break;
+                    case "System.Decimal":
+                    case "System.Nullable`1[System.Decimal]":
+                        type = "DECIMAL(18,4)";
                         break;
                 }
                 type = "[" + pi.Name + "] " + type + " ";
+                //Insert(T)不插入主键，由数据库生成
+                if (IsPrimaryKey(pi.Name))
+                {
+                    type += "not null identity(1,1) primary key ";
+                }
                 if (!string.IsNullOrEmpty(fieldList))
                 {
                     type = "," + type;
@@ -293,7 +318,10 @@ namespace Galritix.SqlServer
 
             ExecuteResult er = new ExecuteResult();
             string sql = string.Empty;
-            string create = "CREATE OR REPLACE VIEW " + bizViewName + " AS " +
+            NHashtable ht = new NHashtable();
+            ht.Add("name", bizViewName);
+            // SqlServer没有CREATE OR REPLACE VIEW：视图已存在时用ALTER VIEW，否则用CREATE VIEW
+            string create = (GetDataObject("select OBJECT_ID(@name)", ht) == null ? "CREATE" : "ALTER") + " VIEW " + bizViewName + " AS " +
                     "select t.*,isnull(o.FlowCode,'" + flowCode + "') as FlowCode,isnull(o.BizRecordId,t." + primary + ") as BizRecordId,isnull(o.BizRecordState,1) as BizRecordState,isnull(o.BizRecordState_Text,'<span style=\"color:green\">未申报</span>') as BizRecordState_Text,isnull(o.CurrentNodeLevel,0) as CurrentNodeLevel,o.ActorId,o.ActorName from ( " + datasouceSQL +
                  ") t ";
 
@@ -491,8 +519,7 @@ namespace Galritix.SqlServer
             er.Sql = sql;
             try
             {
-                _SqlDbHelper.ConnectionString = conn;
-                _SqlDbHelper.ExecuteSQL(sql);
+                new SqlDbHelper { ConnectionString = conn }.ExecuteSQL(sql);
             }
             catch (Exception ex)
             {
@@ -668,15 +695,13 @@ namespace Galritix.SqlServer
                 try
                 {
                     er.Success = true;
-                  
-                    er = ExecuteSQLWithResult(sql,ht);
                     er.IsAdd = true;
                     er.Sql =sret;
-                    if (er.Success)
-                    {
-                        object currVal = GetDataObject("SELECT ident_current('" + tablename + "')");
-                        er.ID = Futil.ConvertHelper.ConvertToIntWithOutNull(currVal);
-                    }
+                    er.DbTransaction = _DbTransaction;
+                    er.DbConnection = _DbTransaction == null ? null : _DbTransaction.Connection;
+                    // 插入和SCOPE_IDENTITY()在同一条命令中执行，取到的是本次插入的标识值，不会是其他会话插入的
+                    object currVal = _SqlDbHelper.GetSingle(sql + ";SELECT SCOPE_IDENTITY()", GetDbParameterArray(ht), _DbTransaction);
+                    er.ID = Futil.ConvertHelper.ConvertToIntWithOutNull(currVal);
                   
                 }
                 catch (Exception ex)

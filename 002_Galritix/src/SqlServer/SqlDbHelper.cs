@@ -81,6 +81,30 @@ namespace Galritix.SqlServer
             }
         }
 
+        /// <summary>
+        /// 执行查询，返回第一行第一列的值；t不为null时在该事务中执行(使用事务所在的连接，不提交也不回滚)
+        /// 结果为空(null或DBNull)时返回null
+        /// </summary>
+        /// <param name="sql">查询语句</param>
+        /// <param name="p">参数数组，可以为null</param>
+        /// <param name="t">已开启的SqlTransaction，可以为null</param>
+        /// <returns>第一行第一列的值</returns>
+        public object GetSingle(string sql, SqlParameter[] p, DbTransaction t)
+        {
+            if (t == null)
+            {
+                return GetSingle(sql, p);
+            }
+            SqlTransaction trans = (SqlTransaction)t;
+            using (SqlCommand cmd = new SqlCommand())
+            {
+                PrepareCommand(cmd, trans.Connection, trans, CommandType.Text, sql, p);
+                object obj = cmd.ExecuteScalar();
+                cmd.Parameters.Clear();
+                return obj == DBNull.Value ? null : obj;
+            }
+        }
+
         #endregion
 
         #region 执行
