@@ -1,11 +1,13 @@
 using System.CodeDom.Compiler;
 using System.Data.Common;
+using System.Data.SQLite;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Futil;
 using Galritix;
 using Microsoft.CSharp;
+using MySql.Data.MySqlClient;
 using Model;
 using Xunit;
 
@@ -96,6 +98,16 @@ namespace Tests
             Assert.Equal("updated", db.Suggestion.Fetch(inserted.ID).CONTENT);
             Assert.True(db.Suggestion.DeleteWithTrans(new Suggestion { USERNAME = "a" }, tx).Success);
 
+            Assert.Equal(new[] { "updated" }, db.Suggestion.FetchList().Select(s => s.CONTENT));
+
+            // What runs in a transaction of the caller's own is undone with it.
+            using (DbConnection conn = engine == TestDb.MySql ? (DbConnection)new MySqlConnection(TestDb.MySqlConn) : new SQLiteConnection(TestDb.SqliteConn))
+            {
+                conn.Open();
+                DbTransaction own = conn.BeginTransaction();
+                Assert.True(db.Suggestion.InsertWithTrans(new Suggestion { USERNAME = "c", CONTENT = "undone" }, own).Success);
+                own.Rollback();
+            }
             Assert.Equal(new[] { "updated" }, db.Suggestion.FetchList().Select(s => s.CONTENT));
         }
 

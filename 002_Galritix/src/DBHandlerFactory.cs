@@ -63,7 +63,7 @@ namespace Galritix
             switch (databaseType)
             {
                 case DatabaseType.Mysql:
-                    return new Mysql.Manager<T>(connectionString, databaseType);
+                    return new Mysql.Manager<T>(connectionString, databaseType, dbTransaction);
                 case DatabaseType.SQLite:
                     return new Sqlite.Manager<T>(connectionString, databaseType);
                 case DatabaseType.SqlServer:

@@ -15,6 +15,11 @@ namespace Galritix.Mysql
         {
             _MysqlHelper.ConnectionString = connectionString;
         }
+        public Manager(string connectionString, DatabaseType databaseType, System.Data.Common.DbTransaction dbTransaction)
+            : base(databaseType, dbTransaction)
+        {
+            _MysqlHelper.ConnectionString = connectionString;
+        }
         #region 库操作
         /// <summary>
         /// 建立MYSQL数据库
@@ -399,7 +404,8 @@ namespace Galritix.Mysql
             try
             { 
                 MySqlParameter[] para = GetDbParameterArray(ht);
-                long lid = _MysqlHelper.ExecuteNonQuery(System.Data.CommandType.Text, sql, para);
+                //传入事务时在事务的连接中执行
+                long lid = _DbTransaction == null ? _MysqlHelper.ExecuteNonQuery(System.Data.CommandType.Text, sql, para) : _MysqlHelper.ExecuteNonQuery((MySqlTransaction)_DbTransaction, System.Data.CommandType.Text, sql, para);
                 if (lid > 0)
                 {
                     result.ID = (int)lid;

@@ -67,13 +67,14 @@ namespace Galritix.Mysql
             return val;
         }
 
-        public int ExecuteNonQuery(MySqlTransaction trans, CommandType cmdType, string cmdText, params MySqlParameter[] commandParameters)
+        public long ExecuteNonQuery(MySqlTransaction trans, CommandType cmdType, string cmdText, params MySqlParameter[] commandParameters)
         {
             MySqlCommand cmd = new MySqlCommand();
             PrepareCommand(cmd, trans.Connection, trans, cmdType, cmdText, commandParameters);
                 int val = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
-            return val;
+            //与不带事务的方法一样，插入语句返回新增的ID
+            return cmd.LastInsertedId > 0 ? cmd.LastInsertedId : val;
         }
         #region ExecuteReader一般情况下返回只读只进的IDataReader集合,但是默认的SqlDataReader不允许传递进行作为函数的返回值，转而采用SqlDataAdapter
         public MySqlDataReader ExecuteReader(CommandType cmdType, string cmdText, params MySqlParameter[] commandParameters)
