@@ -18,6 +18,7 @@ namespace Tests
         public string NAME { get; set; }
         public int? QTY { get; set; }
         public DateTime? MADE { get; set; }
+        public double? WEIGHT { get; set; }
     }
 
     /// <summary>
@@ -148,12 +149,13 @@ namespace Tests
             var gadget = Db(engine).FetchDbLogic<Gadget>();
             var er = gadget.CreateTable();
             Assert.True(er.Success, er.ResultString);
-            er = gadget.Insert(new Gadget() { NAME = "cog", QTY = 3, MADE = new DateTime(2024, 5, 6) });
+            er = gadget.Insert(new Gadget() { NAME = "cog", QTY = 3, MADE = new DateTime(2024, 5, 6, 7, 8, 9), WEIGHT = 2.5 });
             Assert.True(er.Success, er.ResultString);
             var g = gadget.Fetch(er.ID);
             Assert.Equal("cog", g.NAME);
             Assert.Equal(3, g.QTY);
-            Assert.Equal(new DateTime(2024, 5, 6), g.MADE);
+            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), g.MADE);
+            Assert.Equal(2.5, g.WEIGHT);
         }
 
         /// <summary>
@@ -225,9 +227,10 @@ namespace Tests
             t.Columns.Add("NAME");
             t.Columns.Add("QTY", typeof(bool));
             t.Columns.Add("MADE", typeof(DateTime));
+            t.Columns.Add("WEIGHT", typeof(double));
             var handler = DBHandlerFactory.GetHandler<Gadget>("fyydbconn", DatabaseType.Mysql);
-            Assert.Equal(1, handler.Fetch(t.Rows.Add(1L, "cog", true, DBNull.Value)).QTY);
-            Assert.Equal(0, handler.Fetch(t.Rows.Add(2L, "nut", false, DBNull.Value)).QTY);
+            Assert.Equal(1, handler.Fetch(t.Rows.Add(1L, "cog", true, DBNull.Value, DBNull.Value)).QTY);
+            Assert.Equal(0, handler.Fetch(t.Rows.Add(2L, "nut", false, DBNull.Value, DBNull.Value)).QTY);
         }
 
         [Fact]

@@ -168,10 +168,10 @@ namespace Galritix.Mysql
                         fieldtypestr = " VARCHAR(200)";
                         break;
                     case "System.DateTime":
-                        fieldtypestr = " DATE";
+                        fieldtypestr = " DATETIME";
                         break;
                     case "System.Double":
-                        fieldtypestr = " DECIMAL";
+                        fieldtypestr = " DOUBLE";
                         break;
                     //添加对可空类型的支持
                     case "System.Nullable`1[System.Int32]":
@@ -181,10 +181,18 @@ namespace Galritix.Mysql
                         fieldtypestr = " BIGINT";
                         break;
                     case "System.Nullable`1[System.DateTime]":
-                        fieldtypestr = " DATE";
+                        fieldtypestr = " DATETIME";
                         break;
                     case "System.Nullable`1[System.Double]":
-                        fieldtypestr = " DECIMAL";
+                        fieldtypestr = " DOUBLE";
+                        break;
+                    case "System.Boolean":
+                    case "System.Nullable`1[System.Boolean]":
+                        fieldtypestr = " TINYINT(1)";
+                        break;
+                    case "System.Decimal":
+                    case "System.Nullable`1[System.Decimal]":
+                        fieldtypestr = " DECIMAL(18,4)";
                         break;
                 }
                 string addsql = propertyinfo.Name + fieldtypestr;
