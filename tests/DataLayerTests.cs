@@ -203,6 +203,18 @@ namespace Tests
             Assert.Empty(page(4));
         }
 
+        /// <summary>
+        /// The Access manager's insert and update give the SQL with the values written in; no
+        /// OLE DB provider is here, so the statements fail, but the result still carries the SQL.
+        /// </summary>
+        [Fact]
+        public void AccessInsertAndUpdateSql()
+        {
+            var logic = new Galritix.Logic<Suggestion>() { ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=none.accdb", DatabaseType = Galritix.DatabaseType.OLEDB };
+            Assert.EndsWith("values('ann','c')", logic.Insert(new Suggestion() { USERNAME = "ann", CONTENT = "c" }).Sql);
+            Assert.EndsWith("set USERNAME='bob' Where ID = '5'", logic.Update(new Suggestion() { ID = 5, USERNAME = "bob" }).Sql);
+        }
+
         [Fact]
         public void ConversionsOfBoxedValues()
         {

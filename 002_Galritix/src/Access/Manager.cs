@@ -370,6 +370,7 @@ namespace Galritix.Access
             {
                 result = this.ExecuteSQLWithResult(sql, ht);
                 result.IsAdd = true;
+                result.Sql = resultSql;
             }
             catch (Exception e)
             {
@@ -473,6 +474,7 @@ namespace Galritix.Access
             {
                 result = this.ExecuteSQLWithResult(sql, ht);
                 result.IsAdd = false;
+                result.Sql = resultSql;
             }
             catch (Exception e)
             {
