@@ -235,7 +235,7 @@ namespace Galritix.Access
         public override object GetDataObject(string sql, NHashtable ht)
         {
             OleDbParameter[] sqlParam = GetDbParameterArray(ht);
-            OleDbDataReader dr;
+            OleDbDataReader dr = null;
             try
             {
                 _OleDbHelper.ExecuteSQL(sql, sqlParam, out dr);
@@ -249,6 +249,13 @@ namespace Galritix.Access
             catch (Exception e)
             {
                 throw e;
+            }
+            finally
+            {
+                if (dr != null)
+                {
+                    dr.Close();
+                }
             }
             return 0;
         }
