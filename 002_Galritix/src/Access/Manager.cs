@@ -183,8 +183,7 @@ namespace Galritix.Access
             result.Sql = sql;
             try
             {
-                _OleDbHelper.ConnectionString = conn;
-                _OleDbHelper.ExecuteSQL(sql);
+                new OleDbHelper { ConnectionString = conn }.ExecuteSQL(sql);
             }
             catch (Exception e)
             {
