@@ -31,14 +31,11 @@ namespace Galritix.Access
         public override List<TableClass> GetDbTableList(string dbname)
         {
             List<TableClass> rList = new List<TableClass>();
-            string sql = "select table_name,table_comment from information_schema.tables where table_schema=@table_schema";
-            NHashtable ht = new NHashtable();
-            ht.Add("table_schema", dbname);
-            foreach (DataRow dr in GetDataTable(sql, ht).Rows)
+            foreach (DataRow dr in _OleDbHelper.MyConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" }).Rows)
             {
                 TableClass tableinfo = new TableClass();
                 tableinfo.TableName = dr["table_name"].ToString();
-                tableinfo.TableCNName = dr["table_comment"].ToString();
+                tableinfo.TableCNName = dr["DESCRIPTION"].ToString();
                 rList.Add(tableinfo);
             }
             return rList;
