@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Data;
 using System.Data.OleDb;
+using System.Linq;
 using System.Reflection;
 using Futil;
 namespace Galritix.Access
@@ -271,17 +272,17 @@ namespace Galritix.Access
             if (pagedQuery.PageIndex > 1)
             {
                 sqlWhere = pagedQuery.IdField + " not in (select top " + (pagedQuery.PageIndex - 1) * pagedQuery.PageSize + " " + pagedQuery.IdField + " from [" + pagedQuery.TableName + "]";
-                sqlWhere += String.IsNullOrEmpty(pagedQuery.WhereClause) ? "" : " where " + pagedQuery.WhereClause;
+                sqlWhere += String.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? "" : " where " + pagedQuery.TMPWhereClause;
                 sqlWhere = sqlWhere + " " + strorder + ")";
             }
 
-            if (!String.IsNullOrEmpty(pagedQuery.WhereClause))
+            if (!String.IsNullOrEmpty(pagedQuery.TMPWhereClause))
             {
                 if (!String.IsNullOrEmpty(sqlWhere))
                 {
                     sqlWhere += " and ";
                 }
-                sqlWhere += pagedQuery.WhereClause;
+                sqlWhere += pagedQuery.TMPWhereClause;
             }
 
             if (!String.IsNullOrEmpty(sqlWhere))
@@ -291,10 +292,18 @@ namespace Galritix.Access
 
             sql += sqlWhere + " " + strorder;
 
+            OleDbParameter[] sqlParam = GetDbParameterArray(pagedQuery.TMPParamList);
+            if (pagedQuery.PageIndex > 1 && sqlParam != null)
+            {
+                // OleDb按位置绑定参数：where条件在子查询和外层查询中各出现一次，参数也按顺序再给一遍
+                sqlParam = sqlParam.Concat(GetDbParameterArray(pagedQuery.TMPParamList)).ToArray();
+            }
             DataTable dt = new DataTable();
+            DataSet ds = new DataSet();
             try
             {
-                dt = GetDataTable(sql, pagedQuery.ParamList);
+                _OleDbHelper.ExecuteSQL(sql, sqlParam, ref ds);
+                dt = ds.Tables[0];
             }
             catch (Exception e)
             {
@@ -305,10 +314,10 @@ namespace Galritix.Access
 
         public override int GetCount(PagedQuery pagedQuery)
         {
-            string sql = "select Count(*) from [" + pagedQuery.TableName + "]" + (String.IsNullOrEmpty(pagedQuery.WhereClause) ? String.Empty : " where " + pagedQuery.WhereClause);
+            string sql = "select Count(*) from [" + pagedQuery.TableName + "]" + (String.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? String.Empty : " where " + pagedQuery.TMPWhereClause);
             try
             {
-                return int.Parse(GetDataObject(sql, pagedQuery.ParamList).ToString());
+                return int.Parse(GetDataObject(sql, pagedQuery.TMPParamList).ToString());
             }
             catch (Exception e)
             {
