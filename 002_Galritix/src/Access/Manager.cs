@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Data;
 using System.Data.OleDb;
+using System.Linq;
 using System.Reflection;
 using Futil;
 namespace Galritix.Access
@@ -31,14 +32,11 @@ namespace Galritix.Access
         public override List<TableClass> GetDbTableList(string dbname)
         {
             List<TableClass> rList = new List<TableClass>();
-            string sql = "select table_name,table_comment from information_schema.tables where table_schema=@table_schema";
-            NHashtable ht = new NHashtable();
-            ht.Add("table_schema", dbname);
-            foreach (DataRow dr in GetDataTable(sql, ht).Rows)
+            foreach (DataRow dr in _OleDbHelper.MyConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" }).Rows)
             {
                 TableClass tableinfo = new TableClass();
                 tableinfo.TableName = dr["table_name"].ToString();
-                tableinfo.TableCNName = dr["table_comment"].ToString();
+                tableinfo.TableCNName = dr["DESCRIPTION"].ToString();
                 rList.Add(tableinfo);
             }
             return rList;
@@ -183,8 +181,7 @@ namespace Galritix.Access
             result.Sql = sql;
             try
             {
-                _OleDbHelper.ConnectionString = conn;
-                _OleDbHelper.ExecuteSQL(sql);
+                new OleDbHelper { ConnectionString = conn }.ExecuteSQL(sql);
             }
             catch (Exception e)
             {
@@ -235,7 +232,7 @@ namespace Galritix.Access
         public override object GetDataObject(string sql, NHashtable ht)
         {
             OleDbParameter[] sqlParam = GetDbParameterArray(ht);
-            OleDbDataReader dr;
+            OleDbDataReader dr = null;
             try
             {
                 _OleDbHelper.ExecuteSQL(sql, sqlParam, out dr);
@@ -249,6 +246,13 @@ namespace Galritix.Access
             catch (Exception e)
             {
                 throw e;
+            }
+            finally
+            {
+                if (dr != null)
+                {
+                    dr.Close();
+                }
             }
             return 0;
         }
@@ -268,17 +272,17 @@ namespace Galritix.Access
             if (pagedQuery.PageIndex > 1)
             {
                 sqlWhere = pagedQuery.IdField + " not in (select top " + (pagedQuery.PageIndex - 1) * pagedQuery.PageSize + " " + pagedQuery.IdField + " from [" + pagedQuery.TableName + "]";
-                sqlWhere += String.IsNullOrEmpty(pagedQuery.WhereClause) ? "" : " where " + pagedQuery.WhereClause;
+                sqlWhere += String.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? "" : " where " + pagedQuery.TMPWhereClause;
                 sqlWhere = sqlWhere + " " + strorder + ")";
             }
 
-            if (!String.IsNullOrEmpty(pagedQuery.WhereClause))
+            if (!String.IsNullOrEmpty(pagedQuery.TMPWhereClause))
             {
                 if (!String.IsNullOrEmpty(sqlWhere))
                 {
                     sqlWhere += " and ";
                 }
-                sqlWhere += pagedQuery.WhereClause;
+                sqlWhere += pagedQuery.TMPWhereClause;
             }
 
             if (!String.IsNullOrEmpty(sqlWhere))
@@ -288,10 +292,18 @@ namespace Galritix.Access
 
             sql += sqlWhere + " " + strorder;
 
+            OleDbParameter[] sqlParam = GetDbParameterArray(pagedQuery.TMPParamList);
+            if (pagedQuery.PageIndex > 1 && sqlParam != null)
+            {
+                // OleDb按位置绑定参数：where条件在子查询和外层查询中各出现一次，参数也按顺序再给一遍
+                sqlParam = sqlParam.Concat(GetDbParameterArray(pagedQuery.TMPParamList)).ToArray();
+            }
             DataTable dt = new DataTable();
+            DataSet ds = new DataSet();
             try
             {
-                dt = GetDataTable(sql, pagedQuery.ParamList);
+                _OleDbHelper.ExecuteSQL(sql, sqlParam, ref ds);
+                dt = ds.Tables[0];
             }
             catch (Exception e)
             {
@@ -302,10 +314,10 @@ namespace Galritix.Access
 
         public override int GetCount(PagedQuery pagedQuery)
         {
-            string sql = "select Count(*) from [" + pagedQuery.TableName + "]" + (String.IsNullOrEmpty(pagedQuery.WhereClause) ? String.Empty : " where " + pagedQuery.WhereClause);
+            string sql = "select Count(*) from [" + pagedQuery.TableName + "]" + (String.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? String.Empty : " where " + pagedQuery.TMPWhereClause);
             try
             {
-                return int.Parse(GetDataObject(sql, pagedQuery.ParamList).ToString());
+                return int.Parse(GetDataObject(sql, pagedQuery.TMPParamList).ToString());
             }
             catch (Exception e)
             {
@@ -370,6 +382,7 @@ namespace Galritix.Access
             {
                 result = this.ExecuteSQLWithResult(sql, ht);
                 result.IsAdd = true;
+                result.Sql = resultSql;
             }
             catch (Exception e)
             {
@@ -473,6 +486,7 @@ namespace Galritix.Access
             {
                 result = this.ExecuteSQLWithResult(sql, ht);
                 result.IsAdd = false;
+                result.Sql = resultSql;
             }
             catch (Exception e)
             {
