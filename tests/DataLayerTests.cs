@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Futil;
+using Galritix;
 using Model;
 using Xunit;
 
@@ -16,6 +17,7 @@ namespace Tests
         public string NAME { get; set; }
         public int? QTY { get; set; }
         public DateTime? MADE { get; set; }
+        public double? WEIGHT { get; set; }
     }
 
     /// <summary>
@@ -101,6 +103,21 @@ namespace Tests
             var page = db.Suggestion.FetchPageList(new Suggestion() { USERNAME = "a" }, pq);
             Assert.Equal(new[] { "a3", "a2" }, page.Select(x => x.CONTENT));
             Assert.Equal(3, db.Suggestion.FetchCount(pq));
+            Assert.Equal(6, db.FetchBaseDbLogic().FetchCount(new PagedQuery() { TableName = "suggestion" }));
+        }
+
+        /// <summary>
+        /// A handler kept for several calls: a paged query of another table does not change the
+        /// table of its later calls.
+        /// </summary>
+        [Fact]
+        public void PagedQueryOfAnotherTableOnSqlite()
+        {
+            var db = Db(TestDb.Sqlite);
+            var h = DBHandlerFactory.GetHandler<Suggestion>("fyydbconn", DatabaseType.SQLite);
+            Assert.Empty(h.GetDataTable(new PagedQuery() { TableName = "dic" }).Rows);
+            Assert.True(h.Insert(new Suggestion() { USERNAME = "ann", CONTENT = "c" }).Success);
+            Assert.Equal("c", db.Suggestion.FetchList().Single().CONTENT);
         }
 
         [Theory]
@@ -157,7 +174,8 @@ namespace Tests
         /// <summary>
         /// INSERT leaves out the key of a bare [DbKey]; Update(T) sets every other column in
         /// property order and puts the key, added last, in the WHERE; Update(table, ht, where)
-        /// does not SET the last entry of the NHashtable, which keeps insertion order.
+        /// does not SET the last entry of the NHashtable (which keeps insertion order) when the
+        /// where clause takes it as its parameter.
         /// </summary>
         [Theory]
         [InlineData(TestDb.MySql)]
@@ -184,6 +202,22 @@ namespace Tests
             var s = db.Suggestion.Fetch(er.ID);
             Assert.Equal("z", s.CONTENT);
             Assert.Equal("bob", s.USERNAME);
+        }
+
+        [Fact]
+        public void UpdateByTableSetsEveryColumnOnSqlite()
+        {
+            var db = Db(TestDb.Sqlite);
+            long id = Add(db, "ann", "a");
+            var ht = new NHashtable();
+            ht.Add("ID", id);
+            ht.Add("CONTENT", "b");
+            ht.Add("EMAIL", "e");
+            Assert.True(db.Suggestion.Update("suggestion", ht, "where ID = @ID").Success);
+            Assert.True(db.Suggestion.Update("suggestion", ht, "where ID = " + id).Success);
+            var s = db.Suggestion.Fetch(id);
+            Assert.Equal("b", s.CONTENT);
+            Assert.Equal("e", s.EMAIL);
         }
 
         [Theory]

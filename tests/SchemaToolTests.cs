@@ -105,9 +105,26 @@ namespace Tests
             Assert.True(o.ExecuteSQLWithResult("create table sketch (ID INTEGER PRIMARY KEY, NOTE TEXT, PAGES INT)").Success);
             Assert.True(o.ModifyTable("sketch", "drawing").Success);
             Assert.True(o.DeleteField(new FieldClass { TableName = "drawing", FieldName = "NOTE" }).Success);
+            Assert.True(o.CreateTable("plain").Success);
+            Assert.True(Db().FetchDbLogic<Gadget>().CreateTable().Success);
 
             Assert.False(HasTable("sketch"));
-            Assert.Equal("ID:decimal,PAGES:int?", Fields("drawing"));
+            Assert.Equal("ID:long,PAGES:int?", Fields("drawing"));
+            Assert.Equal("ID:long", Fields("plain"));
+            Assert.Equal("ID:long,QTY:int?,WEIGHT:double?", Fields("Gadget").Replace(",NAME:string", "").Replace(",MADE:string", ""));
+        }
+
+        [Fact]
+        public void BizFlowViewOnSqlite()
+        {
+            TestDb.Use(TestDb.Sqlite);
+            var o = Db().Object;
+            Assert.True(o.ExecuteSQLWithResult("create table WF_Current (FlowCode TEXT, BizRecordId INT, BizRecordGuid INT, BizRecordState INT, BizRecordState_Text TEXT, CurrentNodeLevel INT, ActorId INT, ActorName TEXT)").Success);
+            Assert.True(o.CreateBizFlowView("f1", "bizview", "ID", "select * from dictype").Success);
+            ExecuteResult er = o.CreateBizFlowView("f1", "bizview", "ID", "select * from suggestion");
+            Assert.True(er.Success, er.ResultString);
+            Db().Suggestion.Insert(new Suggestion { USERNAME = "a", CONTENT = "c" });
+            Assert.Equal(new object[] { "c", "f1", 1L }, o.FetchDataTable("select CONTENT, FlowCode, BizRecordState from bizview").Rows[0].ItemArray);
         }
 
         [Theory]
@@ -121,6 +138,16 @@ namespace Tests
             ExecuteResult er = elsewhere.ExecuteSQLWithConn(conn, "insert into suggestion(USERNAME,CONTENT) values('c','given')");
             Assert.True(er.Success, er.ResultString);
             Assert.Equal("given", Db().Suggestion.FetchList().Single().CONTENT);
+        }
+
+        [Fact]
+        public void ExecuteSqlWithConnLeavesTheHandlersConnectionOnSqlite()
+        {
+            TestDb.Use(TestDb.Sqlite);
+            var h = DBHandlerFactory.GetHandler<Suggestion>("fyydbconn", DatabaseType.SQLite);
+            Assert.True(h.ExecuteSQLWithConn("Data Source=:memory:", "create table other (A TEXT)").Success);
+            Assert.True(h.Insert(new Suggestion { USERNAME = "a", CONTENT = "kept" }).Success);
+            Assert.Equal("kept", Db().Suggestion.FetchList().Single().CONTENT);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Data;
 using System.Data.SQLite;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Futil;
 
 namespace Galritix.Sqlite
@@ -87,6 +88,11 @@ namespace Galritix.Sqlite
                     field.FieldTypeName = "decimal";
                     field.FieldTypeName += "?";
                 }
+                else if (fieldType.IndexOf("real") > -1)
+                {
+                    field.FieldTypeName = "double";
+                    field.FieldTypeName += "?";
+                }
                 else if (fieldType.IndexOf("varchar") > -1)
                     field.FieldTypeName = "string";
                 else if (fieldType.IndexOf("text") > -1)
@@ -103,7 +109,7 @@ namespace Galritix.Sqlite
 
                 field.IsPrimaryKey = dr["IsKey"].ToString().ToUpper().Equals("TRUE") ? true : false;
                 if (field.IsPrimaryKey)
-                    field.FieldTypeName = "decimal";
+                    field.FieldTypeName = "long";
 
                 fields.Add(field);
             }
@@ -121,7 +127,7 @@ namespace Galritix.Sqlite
         {
             // 创建表
             string sql = "Create TABLE " + tableName + "(";
-            sql += "ID INT not null auto_increment primary key";
+            sql += "ID INTEGER not null primary key";
             sql += ")";
 
             return ExecuteSQLWithResult(sql);
@@ -224,8 +230,8 @@ namespace Galritix.Sqlite
 
             string safeFlowCode = (flowCode ?? string.Empty).Replace("'", "''");
 
-            string bizViewSql = "CREATE OR REPLACE VIEW " + bizViewName +
-                " AS select t.*,isnull(o.FlowCode,'" + safeFlowCode + "') as FlowCode,isnull(o.BizRecordId,t." + primary + ") as BizRecordId,isnull(o.BizRecordState,1) as BizRecordState,isnull(o.BizRecordState_Text,'<span style=\"color:green\">未申报</span>') as BizRecordState_Text,isnull(o.CurrentNodeLevel,0) as CurrentNodeLevel,o.ActorId,o.ActorName from ( " + datasouceSQL + ") t ";
+            string bizViewSql = "DROP VIEW IF EXISTS " + bizViewName + ";CREATE VIEW " + bizViewName +
+                " AS select t.*,ifnull(o.FlowCode,'" + safeFlowCode + "') as FlowCode,ifnull(o.BizRecordId,t." + primary + ") as BizRecordId,ifnull(o.BizRecordState,1) as BizRecordState,ifnull(o.BizRecordState_Text,'<span style=\"color:green\">未申报</span>') as BizRecordState_Text,ifnull(o.CurrentNodeLevel,0) as CurrentNodeLevel,o.ActorId,o.ActorName from ( " + datasouceSQL + ") t ";
 
             sql = bizViewSql + 
                 "left join (select * from WF_Current where FlowCode like '" + safeFlowCode + "') o on t." + primary + "=o.BizRecordGuid";
@@ -411,8 +417,7 @@ namespace Galritix.Sqlite
 
             try
             {
-                this._SqliteHelper.ConnectionString = conn;
-                this._SqliteHelper.ExecuteSqlForScalar(sql, new SQLiteParameter[0]);
+                new SqliteHelper { ConnectionString = conn }.ExecuteSqlForScalar(sql, new SQLiteParameter[0]);
             }
             catch (Exception ex)
             {
@@ -538,9 +543,11 @@ namespace Galritix.Sqlite
         /// <returns></returns>
         public override DataTable GetDataTable(PagedQuery pagedQuery)
         {
+            String tableName = _TableName;
+
             if (!String.IsNullOrEmpty(pagedQuery.TableName))
             {
-                _TableName = pagedQuery.TableName;
+                tableName = pagedQuery.TableName;
             }
 
             String sql = String.Empty;
@@ -555,7 +562,7 @@ namespace Galritix.Sqlite
             }
 
             sql = String.Format(
-             "select * from " + _TableName + wherePlus + " " + orderBy + " limit {0} offset {0}*{1}",
+             "select * from " + tableName + wherePlus + " " + orderBy + " limit {0} offset {0}*{1}",
              pagedQuery.PageSize, pagedQuery.PageIndex - 1);
 
             DataTable dt = new DataTable();
@@ -578,7 +585,7 @@ namespace Galritix.Sqlite
         /// <returns></returns>
         public override int GetCount(PagedQuery pagedQuery)
         {
-            String sql = "select Count(*) from [" + _TableName + "]" + (String.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? String.Empty : " where " + pagedQuery.TMPWhereClause);
+            String sql = "select Count(*) from [" + (String.IsNullOrEmpty(pagedQuery.TableName) ? _TableName : pagedQuery.TableName) + "]" + (String.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? String.Empty : " where " + pagedQuery.TMPWhereClause);
 
             try
             {
@@ -760,9 +767,12 @@ namespace Galritix.Sqlite
 
             int i = 0;
 
+            // 最后一项是where子句的参数时(如Update(T)最后加入的主键)不更新该列
+            int setCount = Regex.IsMatch(where ?? String.Empty, "@" + ht.Keys.Cast<String>().LastOrDefault() + @"\b") ? ht.Count - 1 : ht.Count;
+
             foreach (String key in ht.Keys)
             {
-                if (i == ht.Count - 1)
+                if (i == setCount)
                 {
                     break;
                 }
@@ -771,7 +781,7 @@ namespace Galritix.Sqlite
 
                 sqlWithConsValue += key + "=" + TypeConvert.GetRealVal(ht[key]);
 
-                if (i < ht.Count - 2)
+                if (i < setCount - 1)
                 {
                     sql += ",";
                     sqlWithConsValue += ",";
