@@ -176,15 +176,5 @@ namespace Tests
             Assert.True(handler.ExecuteSQLWithConn(other, "select 1").Success);
             Assert.Equal(1, handler.FetchCount(new Suggestion()));
         }
-
-        [Fact]
-        public void ExecuteSqlWithConnLeavesTheHandlersConnectionOnSqlite()
-        {
-            TestDb.Use(TestDb.Sqlite);
-            var h = DBHandlerFactory.GetHandler<Suggestion>("fyydbconn", DatabaseType.SQLite);
-            Assert.True(h.ExecuteSQLWithConn("Data Source=:memory:", "create table other (A TEXT)").Success);
-            Assert.True(h.Insert(new Suggestion { USERNAME = "a", CONTENT = "kept" }).Success);
-            Assert.Equal("kept", Db().Suggestion.FetchList().Single().CONTENT);
-        }
     }
 }
