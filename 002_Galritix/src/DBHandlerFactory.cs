@@ -65,13 +65,13 @@ namespace Galritix
                 case DatabaseType.Mysql:
                     return new Mysql.Manager<T>(connectionString, databaseType, dbTransaction);
                 case DatabaseType.SQLite:
-                    return new Sqlite.Manager<T>(connectionString, databaseType);
+                    return new Sqlite.Manager<T>(connectionString, databaseType, dbTransaction);
                 case DatabaseType.SqlServer:
                     return new SqlServer.Manager<T>(connectionString, databaseType, dbTransaction);
                 case DatabaseType.ODBC:
                     return null;
                 case DatabaseType.OLEDB:
-                    return new Access.Manager<T>(connectionString, databaseType);
+                    return new Access.Manager<T>(connectionString, databaseType, dbTransaction);
             }
             return null;
         }

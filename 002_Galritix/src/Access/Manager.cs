@@ -26,6 +26,12 @@ namespace Galritix.Access
             _OleDbHelper.ConnectionString = connectionString;
         }
 
+        public Manager(string connectionString, DatabaseType databaseType, System.Data.Common.DbTransaction dbTransaction)
+            : base(databaseType, dbTransaction)
+        {
+            _OleDbHelper.ConnectionString = connectionString;
+        }
+
 
 
 
@@ -201,7 +207,8 @@ namespace Galritix.Access
             try
             {
                 OleDbParameter[] sqlParam = GetDbParameterArray(ht);
-                result.ID = _OleDbHelper.ExecuteSQL(sql, sqlParam);
+                //传入事务时在事务的连接中执行
+                result.ID = _OleDbHelper.ExecuteSQL(sql, sqlParam, _DbTransaction);
             }
             catch (Exception e)
             {

@@ -139,11 +139,24 @@ namespace Galritix.Access
         /// <returns>新记录ID或受影响的行数</returns>
         public int ExecuteSQL(string sql, OleDbParameter[] p)
         {
-            using (OleDbConnection connection = new OleDbConnection(ConnectionString))
+            return ExecuteSQL(sql, p, null);
+        }
+
+        /// <summary>
+        /// 同上；t不为null时在调用者的事务(及其连接)中执行，不提交也不回滚
+        /// </summary>
+        /// <param name="sql">SQL语句</param>
+        /// <param name="p">参数数组，可以为null</param>
+        /// <param name="t">调用者开启的OleDbTransaction，可以为null</param>
+        /// <returns>新记录ID或受影响的行数</returns>
+        public int ExecuteSQL(string sql, OleDbParameter[] p, System.Data.Common.DbTransaction t)
+        {
+            using (OleDbConnection connection = t == null ? new OleDbConnection(ConnectionString) : null)
             {
                 using (OleDbCommand cmd = new OleDbCommand())
                 {
-                    PrepareCommand(cmd, connection, sql, p);
+                    PrepareCommand(cmd, t == null ? connection : (OleDbConnection)t.Connection, sql, p);
+                    cmd.Transaction = (OleDbTransaction)t;
                     int rows = cmd.ExecuteNonQuery();
                     cmd.Parameters.Clear();
 

@@ -23,6 +23,12 @@ namespace Galritix.Sqlite
             _SqliteHelper.ConnectionString = connectionString;
         }
 
+        public Manager(String connectionString, DatabaseType databaseType, System.Data.Common.DbTransaction dbTransaction)
+            : base(databaseType, dbTransaction)
+        {
+            _SqliteHelper.ConnectionString = connectionString;
+        }
+
         #region 类实现了DBHandler的抽象方法
 
 
@@ -446,7 +452,8 @@ namespace Galritix.Sqlite
             {
                 SQLiteParameter[] parms = GetDbParameterArray(ht);
 
-                result.ID = this._SqliteHelper.ExecuteSqlForScalar(sql, parms);
+                //传入事务时在事务的连接中执行
+                result.ID = this._SqliteHelper.ExecuteSqlForScalar(sql, parms, _DbTransaction);
             }
             catch (Exception ex)
             {

@@ -160,13 +160,26 @@ namespace Galritix.Sqlite
         /// <returns>整数结果</returns>
         public int ExecuteSqlForScalar(string sql, SQLiteParameter[] p)
         {
-            object result = null;
+            return ExecuteSqlForScalar(sql, p, null);
+        }
 
-            using (SQLiteConnection connection = new SQLiteConnection(ConnectionString))
+        /// <summary>
+        /// 同上；t不为null时在调用者的事务(及其连接)中执行，不提交也不回滚
+        /// </summary>
+        /// <param name="sql">SQL语句</param>
+        /// <param name="p">参数数组，可以为null</param>
+        /// <param name="t">调用者开启的SQLiteTransaction，可以为null</param>
+        /// <returns>整数结果</returns>
+        public int ExecuteSqlForScalar(string sql, SQLiteParameter[] p, System.Data.Common.DbTransaction t)
+        {
+            object result = null;
+            SQLiteTransaction trans = (SQLiteTransaction)t;
+
+            using (SQLiteConnection connection = trans == null ? new SQLiteConnection(ConnectionString) : null)
             {
                 using (SQLiteCommand cmd = new SQLiteCommand())
                 {
-                    PrepareCommand(cmd, connection, null, sql, p);
+                    PrepareCommand(cmd, trans == null ? connection : trans.Connection, trans, sql, p);
                     using (SQLiteDataReader reader = cmd.ExecuteReader())
                     {
                         // 读完所有结果集，保证每一条语句都被执行
