@@ -111,12 +111,14 @@ namespace Tests
         /// A handler kept for several calls: a paged query of another table does not change the
         /// table of its later calls.
         /// </summary>
-        [Fact]
-        public void PagedQueryOfAnotherTableOnSqlite()
+        [Theory]
+        [InlineData(TestDb.MySql)]
+        [InlineData(TestDb.Sqlite)]
+        public void PagedQueryOfAnotherTable(string engine)
         {
-            var db = Db(TestDb.Sqlite);
-            var h = DBHandlerFactory.GetHandler<Suggestion>("fyydbconn", DatabaseType.SQLite);
-            Assert.Empty(h.GetDataTable(new PagedQuery() { TableName = "dic" }).Rows);
+            var db = Db(engine);
+            var h = DBHandlerFactory.GetHandler<Suggestion>("fyydbconn", db.Suggestion.DatabaseType);
+            Assert.Empty(h.GetDataTable(new PagedQuery() { TableName = "dic", IdField = "ID" }).Rows);
             Assert.True(h.Insert(new Suggestion() { USERNAME = "ann", CONTENT = "c" }).Success);
             Assert.Equal("c", db.Suggestion.FetchList().Single().CONTENT);
         }
@@ -206,10 +208,12 @@ namespace Tests
             Assert.Equal("bob", s.USERNAME);
         }
 
-        [Fact]
-        public void UpdateByTableSetsEveryColumnOnSqlite()
+        [Theory]
+        [InlineData(TestDb.MySql)]
+        [InlineData(TestDb.Sqlite)]
+        public void UpdateByTableSetsEveryColumn(string engine)
         {
-            var db = Db(TestDb.Sqlite);
+            var db = Db(engine);
             long id = Add(db, "ann", "a");
             var ht = new NHashtable();
             ht.Add("ID", id);

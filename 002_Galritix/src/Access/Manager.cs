@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Futil;
 namespace Galritix.Access
 {
@@ -455,10 +456,12 @@ namespace Galritix.Access
             string resultSql = sql;
 
             int count = 0;
+            // 最后一项是where子句的参数时(如Update(T)最后加入的主键)不更新该列
+            int setCount = Regex.IsMatch(where ?? string.Empty, "@" + ht.Keys.Cast<string>().LastOrDefault() + @"\b") ? ht.Count - 1 : ht.Count;
             foreach (string key in ht.Keys)
             {
                 // where语句添加，此处特殊，应当一定保证where条件内字段在表汇中存在
-                if (count == ht.Count - 1)
+                if (count == setCount)
                 {
                     break;
                 }
@@ -466,7 +469,7 @@ namespace Galritix.Access
                 sql = sql + "[" + key + "]=@" + key;
                 resultSql = resultSql + key + "=" + TypeConvert.GetRealVal(ht[key]);
 
-                if (count < ht.Count - 2)
+                if (count < setCount - 1)
                 {
                     sql += ",";
                     resultSql += ",";

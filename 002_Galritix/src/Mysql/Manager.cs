@@ -1,6 +1,8 @@
 using System; 
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Futil;
 using System.Reflection;
 using MySql.Data.MySqlClient;
@@ -505,9 +507,10 @@ namespace Galritix.Mysql
         /// <returns></returns>
         public override System.Data.DataTable GetDataTable(PagedQuery pagedQuery)
         {
+            string tableName = this._TableName;
             if (!string.IsNullOrEmpty(pagedQuery.TableName))
             {
-                this._TableName = pagedQuery.TableName;
+                tableName = pagedQuery.TableName;
             }
             string ispagestr = string.Empty;
             string whereStr = string.Empty;
@@ -525,7 +528,7 @@ namespace Galritix.Mysql
             {
                 sortStr = pagedQuery.IdField;
             }
-            ispagestr = string.Format("select * from " + this._TableName + " t " + whereStr + " order by " + sortStr + " limit {0},{1}", pagedQuery.PageSize * (pagedQuery.PageIndex - 1), pagedQuery.PageSize);
+            ispagestr = string.Format("select * from " + tableName + " t " + whereStr + " order by " + sortStr + " limit {0},{1}", pagedQuery.PageSize * (pagedQuery.PageIndex - 1), pagedQuery.PageSize);
             DataTable dt = new DataTable();
             try
             {
@@ -546,11 +549,12 @@ namespace Galritix.Mysql
         /// <returns></returns>
         public override int GetCount(PagedQuery pagedQuery)
         {
+            string tableName = this._TableName;
             if (!string.IsNullOrEmpty(pagedQuery.TableName))
             {
-                this._TableName = pagedQuery.TableName;
+                tableName = pagedQuery.TableName;
             }
-            string cntpagestr = "select Count(1) from " + this._TableName + " t " + (string.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? string.Empty : " where " + pagedQuery.TMPWhereClause);
+            string cntpagestr = "select Count(1) from " + tableName + " t " + (string.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? string.Empty : " where " + pagedQuery.TMPWhereClause);
             try
             {
                 return int.Parse(GetDataObject(cntpagestr, pagedQuery.TMPParamList).ToString());
@@ -652,10 +656,12 @@ namespace Galritix.Mysql
             string updateSql = "update " + tableName + " set ";
             string updateRealSql = updateSql;
             int ix = 0;
+            // 最后一项是where子句的参数时(如Update(T)最后加入的主键)不更新该列
+            int setCount = Regex.IsMatch(where ?? string.Empty, "@" + ht.Keys.Cast<string>().LastOrDefault() + @"\b") ? ht.Count - 1 : ht.Count;
             foreach (string fieldName in ht.Keys)
             {
                 //去掉主键列的值
-                if (ix == ht.Count - 1)
+                if (ix == setCount)
                 {
                     break;
                 }
@@ -663,7 +669,7 @@ namespace Galritix.Mysql
                 {
                     updateSql = updateSql + fieldName + "=@" + fieldName;
                     updateRealSql = updateRealSql + fieldName + "=" + TypeConvert.GetRealVal(ht[fieldName]);
-                    if (ix < ht.Count - 2)
+                    if (ix < setCount - 1)
                     {
                         updateSql += ",";
                         updateRealSql += ",";

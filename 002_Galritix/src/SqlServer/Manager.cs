@@ -614,17 +614,17 @@ namespace Galritix.SqlServer
             {
                 wheresql = pagedQuery.IdField + " not in (select top " + ((pagedQuery.PageIndex - 1) * pagedQuery.PageSize)
                     + " " + pagedQuery.IdField + " from [" + pagedQuery.TableName + "]";
-                wheresql += string.IsNullOrEmpty(pagedQuery.WhereClause) ? "" : " where " + pagedQuery.WhereClause;
+                wheresql += string.IsNullOrEmpty(pagedQuery.TMPWhereClause) ? "" : " where " + pagedQuery.TMPWhereClause;
                 wheresql += " " + orderbysql + ")";
             }
 
-            if (!string.IsNullOrEmpty(pagedQuery.WhereClause))
+            if (!string.IsNullOrEmpty(pagedQuery.TMPWhereClause))
             {
                 if (!string.IsNullOrEmpty(wheresql))
                 {
                     wheresql = wheresql + " and ";
                 }
-                wheresql += pagedQuery.WhereClause;
+                wheresql += pagedQuery.TMPWhereClause;
             }
             if (!string.IsNullOrEmpty(wheresql))
             {
@@ -635,7 +635,7 @@ namespace Galritix.SqlServer
             DataTable dt = new DataTable();
             try
             {
-                dt = GetDataTable(sql, pagedQuery.ParamList);
+                dt = GetDataTable(sql, pagedQuery.TMPParamList);
             }
             catch (Exception ex)
             {
