@@ -281,6 +281,19 @@ namespace Tests
             Assert.Equal(0, handler.Fetch(t.Rows.Add(2L, "nut", false, DBNull.Value, DBNull.Value)).QTY);
         }
 
+        /// <summary>
+        /// OLE DB binds parameters by position, so they come in the order of the where clause,
+        /// which puts the like conditions last.
+        /// </summary>
+        [Fact]
+        public void ParametersInTheOrderOfTheWhere()
+        {
+            var h = DBHandlerFactory.GetHandler<Suggestion>("fyydbconn", DatabaseType.OLEDB);
+            var s = new Suggestion() { USERNAME = "%a%", CONTENT = "c" };
+            Assert.Equal(System.Text.RegularExpressions.Regex.Matches(h.BuildWhere(s), "@(\\w+)").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value),
+                h.BuildParams(s).Keys.Cast<string>());
+        }
+
         [Fact]
         public void ConversionsOfBoxedValues()
         {

@@ -453,6 +453,8 @@ namespace Galritix
 
             //构造参数列表
             NHashtable parameters = new NHashtable();
+            //模糊条件在BuildWhere中排在等值条件之后，参数也放在最后(OleDb按位置绑定参数)
+            NHashtable likeParameters = new NHashtable();
             PropertyInfo[] infoArray = GetPropertyInfoArray();
             foreach (PropertyInfo p in infoArray)
             {
@@ -468,7 +470,7 @@ namespace Galritix
 
                     if (typeStr.IndexOf("System.String") > -1 && !obj.ToString().Equals("%%"))
                     {
-                        parameters.Add(p.Name, obj);
+                        (obj.ToString().IndexOf("%") > -1 ? likeParameters : parameters).Add(p.Name, obj);
                     }
                     else if (typeStr.IndexOf("Int") > -1)
                     {
@@ -485,6 +487,10 @@ namespace Galritix
                         }
                     }
                 }
+            }
+            foreach (string key in likeParameters.Keys)
+            {
+                parameters.Add(key, likeParameters[key]);
             }
             return parameters;
         }
