@@ -6,6 +6,7 @@ using System.Data.Common;
 using Futil;
 using System.Reflection;
 using System.IO;
+using System.Text.RegularExpressions;
 using Galritix;
 
 namespace Galritix
@@ -493,6 +494,19 @@ namespace Galritix
                 parameters.Add(key, likeParameters[key]);
             }
             return parameters;
+        }
+        #endregion
+
+        #region Update(tableName, ht, where)要SET的列数
+        /// <summary>
+        /// Update(tableName, ht, where)要SET的列数：最后一项是where子句的参数时(如Update(T)最后加入的主键)不更新该列
+        /// </summary>
+        /// <param name="ht">要更新的列及where参数，按加入顺序</param>
+        /// <param name="where">带参数的where子句</param>
+        /// <returns>从第一项起要SET的项数</returns>
+        protected int CountSetFields(NHashtable ht, string where)
+        {
+            return Regex.IsMatch(where ?? string.Empty, "@" + ht.Keys.Cast<string>().LastOrDefault() + @"\b") ? ht.Count - 1 : ht.Count;
         }
         #endregion
 

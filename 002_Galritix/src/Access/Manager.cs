@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using Futil;
 namespace Galritix.Access
 {
@@ -456,8 +455,7 @@ namespace Galritix.Access
             string resultSql = sql;
 
             int count = 0;
-            // 最后一项是where子句的参数时(如Update(T)最后加入的主键)不更新该列
-            int setCount = Regex.IsMatch(where ?? string.Empty, "@" + ht.Keys.Cast<string>().LastOrDefault() + @"\b") ? ht.Count - 1 : ht.Count;
+            int setCount = CountSetFields(ht, where);
             foreach (string key in ht.Keys)
             {
                 // where语句添加，此处特殊，应当一定保证where条件内字段在表汇中存在

@@ -1,8 +1,6 @@
 using System; 
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using System.Text.RegularExpressions;
 using Futil;
 using System.Reflection;
 using MySql.Data.MySqlClient;
@@ -656,8 +654,7 @@ namespace Galritix.Mysql
             string updateSql = "update " + tableName + " set ";
             string updateRealSql = updateSql;
             int ix = 0;
-            // 最后一项是where子句的参数时(如Update(T)最后加入的主键)不更新该列
-            int setCount = Regex.IsMatch(where ?? string.Empty, "@" + ht.Keys.Cast<string>().LastOrDefault() + @"\b") ? ht.Count - 1 : ht.Count;
+            int setCount = CountSetFields(ht, where);
             foreach (string fieldName in ht.Keys)
             {
                 //去掉主键列的值

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using System.Data.SQLite;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using Futil;
 
 namespace Galritix.Sqlite
@@ -774,8 +773,7 @@ namespace Galritix.Sqlite
 
             int i = 0;
 
-            // 最后一项是where子句的参数时(如Update(T)最后加入的主键)不更新该列
-            int setCount = Regex.IsMatch(where ?? String.Empty, "@" + ht.Keys.Cast<String>().LastOrDefault() + @"\b") ? ht.Count - 1 : ht.Count;
+            int setCount = CountSetFields(ht, where);
 
             foreach (String key in ht.Keys)
             {
