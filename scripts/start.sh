@@ -5,11 +5,11 @@ set -e
 cd "$(dirname "$0")/.."
 root=$(pwd)
 bash scripts/setup.sh
-dotnet build 001_Business/Business.csproj -c Release -nologo -v q
+dotnet build Business/Business.csproj -c Release -nologo -v q
 site="$root/build/site"
 rm -rf "$site" && mkdir -p "$site/bin" "$root/build/nginx"
 cp -r web/. "$site/"
-cp 001_Business/bin/Release/*.dll 001_Business/bin/Release/*.config "$site/bin/"
+cp Business/bin/Release/*.dll Business/bin/Release/*.config "$site/bin/"
 if [ "$1" = "sqlite" ]; then
     db="$root/build/organiser.db"
     [ -f "$db" ] || python3 -c "import sqlite3,sys; sqlite3.connect(sys.argv[1]).executescript(open(sys.argv[2]).read())" "$db" web/App_Data/sqlite.sql
