@@ -306,9 +306,9 @@ namespace Galritix
         //删除
         public ExecuteResult Delete(int id)
         {
-            // Widens the int to long so the handler's long overload is used, the same key type
+            // The int widens to long, so the handler's long overload is used, the same key type
             // that Fetch(long) takes.
-            return DBHandlerFactory.GetHandler<T>(ConnectionString, DatabaseType).Delete((long)id);
+            return DBHandlerFactory.GetHandler<T>(ConnectionString, DatabaseType).Delete(id);
         }
         public ExecuteResult Delete(Guid guid)
         {

@@ -58,10 +58,8 @@ namespace Galritix.Access
 				tblname
 			});
             List<FieldClass> rList = new List<FieldClass>();
-            DataRow[] array = dataRows;
-            for (int i = 0; i < array.Length; i++)
+            foreach (DataRow dataRow in dataRows)
             {
-                DataRow dataRow = array[i];
                 FieldClass fieldInfo = new FieldClass();
                 fieldInfo.TableType = "Access";
                 fieldInfo.TableCNName = dataRow["TABLE_NAME"].ToString();
@@ -70,21 +68,9 @@ namespace Galritix.Access
                 fieldInfo.FieldName = dataRow["COLUMN_NAME"].ToString();
                 fieldInfo.FieldType = Convert.ToInt32(dataRow["DATA_TYPE"].ToString());
                 fieldInfo.FieldTypeName = TypeConvert.GetAccessCSharpType(fieldInfo.FieldType);
-                int num = (dataRow["CHARACTER_MAXIMUM_LENGTH"].ToString() == "") ? 0 : Convert.ToInt32(dataRow["CHARACTER_MAXIMUM_LENGTH"].ToString());
-                fieldInfo.FieldLength = num;
+                fieldInfo.FieldLength = (dataRow["CHARACTER_MAXIMUM_LENGTH"].ToString() == "") ? 0 : Convert.ToInt32(dataRow["CHARACTER_MAXIMUM_LENGTH"].ToString());
                 fieldInfo.Nullable = dataRow["IS_NULLABLE"].ToString().Equals("True");
-                FieldClass keyField = fieldInfo;
-                int isPrimaryKey;
-                if (dtPrimaryKey.Select("COLUMN_NAME='" + fieldInfo.FieldName + "'").Length == 0)
-                {
-                    isPrimaryKey = 0;
-                }
-                else
-                {
-                    isPrimaryKey = 1;
-                }
-
-                keyField.IsPrimaryKey = isPrimaryKey != 0;
+                fieldInfo.IsPrimaryKey = dtPrimaryKey.Select("COLUMN_NAME='" + fieldInfo.FieldName + "'").Length != 0;
                 rList.Add(fieldInfo);
             }
             return rList;
@@ -92,16 +78,13 @@ namespace Galritix.Access
 
         public DataTable GetOleDbSchemaTable(string tableName)
         {
-            OleDbConnection connection = _OleDbHelper.MyConnection;
-            Guid oleDbSchemaGuid = OleDbSchemaGuid.Columns;
-            object[] restrictions = new object[]
+            return _OleDbHelper.MyConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[]
 			{
 				null, 
 				null, 
 				tableName, 
 				null
-			};
-            return connection.GetOleDbSchemaTable(oleDbSchemaGuid, restrictions);
+			});
         }
 
 
@@ -401,8 +384,7 @@ namespace Galritix.Access
 
         public override ExecuteResult Insert(T t)
         {
-            NHashtable ht = new NHashtable();
-            ht = CreateContentValues(t);
+            NHashtable ht = CreateContentValues(t);
 
             PropertyInfo fristKeyPropertyInfo = ReflectHelper.getFirstDbKeyField<T>();
             if (fristKeyPropertyInfo != null && ReflectHelper.IsUseWithDescription(fristKeyPropertyInfo))
@@ -423,8 +405,7 @@ namespace Galritix.Access
         /// <returns></returns>
         public override ExecuteResult Update(T t)
         {
-            NHashtable ht = new NHashtable();
-            ht = CreateContentValues(t);
+            NHashtable ht = CreateContentValues(t);
             object ID = null;
             PropertyInfo fristKeyPropertyInfo = ReflectHelper.getFirstDbKeyField<T>();
             if (fristKeyPropertyInfo != null)

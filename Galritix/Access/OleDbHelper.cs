@@ -127,7 +127,7 @@ namespace Galritix.Access
         /// <returns>新记录ID或受影响的行数</returns>
         public int ExecuteSQL(string sql)
         {
-            return ExecuteSQL(sql, (OleDbParameter[])null);
+            return ExecuteSQL(sql, null);
         }
 
         /// <summary>

@@ -628,8 +628,7 @@ namespace Galritix.Mysql
         /// <returns></returns>
         public override Futil.ExecuteResult Insert(T t)
         {
-            Futil.NHashtable nht = new Futil.NHashtable();
-            nht = this.CreateContentValues(t);
+            Futil.NHashtable nht = this.CreateContentValues(t);
             PropertyInfo dbKey = Futil.ReflectHelper.getFirstDbKeyField<T>();
             if (dbKey != null)
             {
@@ -716,8 +715,7 @@ namespace Galritix.Mysql
         /// <returns></returns>
         public override Futil.ExecuteResult Update(T t)
         {
-            Futil.NHashtable nht = new Futil.NHashtable();
-            nht = this.CreateContentValues(t);
+            Futil.NHashtable nht = this.CreateContentValues(t);
             object primaryKeyValue = null;
             PropertyInfo dbKey = Futil.ReflectHelper.getFirstDbKeyField<T>();
             //如果不存在主键则验证操作出错

@@ -316,7 +316,6 @@ namespace Galritix.SqlServer
         public override ExecuteResult CreateBizFlowView(string flowCode, string bizViewName, string primary, string datasouceSQL)
         {
 
-            ExecuteResult er = new ExecuteResult();
             string sql = string.Empty;
             NHashtable ht = new NHashtable();
             ht.Add("name", bizViewName);
@@ -717,8 +716,7 @@ namespace Galritix.SqlServer
         }
         public override ExecuteResult Insert(T t)
         {
-            NHashtable ht = new NHashtable();
-            ht = CreateContentValues(t);
+            NHashtable ht = CreateContentValues(t);
             if (ReflectHelper.getDbKeyFields<T>().Count == 1)
             {
                 PropertyInfo pi = ReflectHelper.getFirstDbKeyField<T>();
@@ -790,9 +788,7 @@ namespace Galritix.SqlServer
         }
         public override ExecuteResult Update(T t)
         {
-            NHashtable ht = new NHashtable();
-
-            ht = CreateContentValues(t);
+            NHashtable ht = CreateContentValues(t);
             List<PropertyInfo> keyList = ReflectHelper.getDbKeyFields<T>();
             if (keyList.Count == 0)
             {

@@ -41,9 +41,7 @@ namespace Galritix.Sqlite
         /// <returns></returns>
         public override ExecuteResult CreateDB(String connectionString, String dbname)
         {
-            ExecuteResult exeResult = new ExecuteResult();
-
-            return exeResult;
+            return new ExecuteResult();
         }
 
         /// <summary>
@@ -229,8 +227,6 @@ namespace Galritix.Sqlite
         /// <returns></returns>
         public override ExecuteResult CreateBizFlowView(string flowCode, string bizViewName, string primary, string datasouceSQL)
         {
-            ExecuteResult result = new ExecuteResult();
-
             string sql = string.Empty;
 
             string safeFlowCode = (flowCode ?? string.Empty).Replace("'", "''");
@@ -273,7 +269,7 @@ namespace Galritix.Sqlite
 
             try
             {
-                dt = this.GetDataTable(sql, (NHashtable)null);
+                dt = this.GetDataTable(sql, null);
             }
             catch (Exception ex)
             {
@@ -322,7 +318,7 @@ namespace Galritix.Sqlite
 
             try
             {
-                ds = this._SqliteHelper.Query(sql, (SQLiteParameter[])null);
+                ds = this._SqliteHelper.Query(sql, null);
             }
             catch (Exception ex)
             {
@@ -699,9 +695,8 @@ namespace Galritix.Sqlite
         /// <returns></returns>
         public override ExecuteResult Insert(T t)
         {
-            NHashtable hsCV = new NHashtable();
             //初始化..方法..
-            hsCV = this.CreateContentValues(t);
+            NHashtable hsCV = this.CreateContentValues(t);
 
             // 删除可能的ID主键值
             PropertyInfo key = ReflectHelper.getFirstDbKeyField<T>();
@@ -726,9 +721,8 @@ namespace Galritix.Sqlite
         /// <returns></returns>
         public override ExecuteResult Update(T t)
         {
-            NHashtable hsCV = new NHashtable();
             //初始化..方法..
-            hsCV = this.CreateContentValues(t);
+            NHashtable hsCV = this.CreateContentValues(t);
 
             object keyObject = null;
 
@@ -837,14 +831,14 @@ namespace Galritix.Sqlite
         {
             String sql = "Delete from " + _TableName + " Where ID = " + id;
 
-            return ExecuteSQLWithResult(sql, (NHashtable)null);
+            return ExecuteSQLWithResult(sql, null);
         }
 
         public override ExecuteResult Delete(Guid guid)
         {
             String sql = "Delete from " + _TableName + " Where guid = '" + guid + "'";
 
-            return ExecuteSQLWithResult(sql, (NHashtable)null);
+            return ExecuteSQLWithResult(sql, null);
         }
 
         public override ExecuteResult Delete(T t)
