@@ -348,10 +348,10 @@ namespace Galritix.Access
             resultSql = sql;
             count = 0;
             string realValue = string.Empty;
-            foreach (string value in ht.Keys)
+            foreach (string key in ht.Keys)
             {
-                sql = sql + "@" + value;
-                realValue = TypeConvert.GetRealVal(ht[value]);
+                sql = sql + "@" + key;
+                realValue = TypeConvert.GetRealVal(ht[key]);
                 resultSql += realValue;
 
                 if (count < ht.Count - 1)
@@ -386,10 +386,10 @@ namespace Galritix.Access
         {
             NHashtable ht = CreateContentValues(t);
 
-            PropertyInfo fristKeyPropertyInfo = ReflectHelper.getFirstDbKeyField<T>();
-            if (fristKeyPropertyInfo != null && ReflectHelper.IsUseWithDescription(fristKeyPropertyInfo))
+            PropertyInfo firstKeyPropertyInfo = ReflectHelper.getFirstDbKeyField<T>();
+            if (firstKeyPropertyInfo != null && ReflectHelper.IsUseWithDescription(firstKeyPropertyInfo))
             {
-                ht.Remove(fristKeyPropertyInfo.Name);
+                ht.Remove(firstKeyPropertyInfo.Name);
             }
             return this.Insert(_TableName, ht);
         }
@@ -407,18 +407,18 @@ namespace Galritix.Access
         {
             NHashtable ht = CreateContentValues(t);
             object ID = null;
-            PropertyInfo fristKeyPropertyInfo = ReflectHelper.getFirstDbKeyField<T>();
-            if (fristKeyPropertyInfo != null)
+            PropertyInfo firstKeyPropertyInfo = ReflectHelper.getFirstDbKeyField<T>();
+            if (firstKeyPropertyInfo != null)
             {
-                ht.Remove(fristKeyPropertyInfo.Name);
-                ID = fristKeyPropertyInfo.GetValue(t, null);
+                ht.Remove(firstKeyPropertyInfo.Name);
+                ID = firstKeyPropertyInfo.GetValue(t, null);
             }
             else
             {
                 return new ExecuteResult() { ResultString = "未找到主键！", Success = false };
             }
-            ht.Add(fristKeyPropertyInfo.Name, ID);
-            ExecuteResult rs = this.Update(_TableName, ht, "Where " + fristKeyPropertyInfo.Name + " = @" + fristKeyPropertyInfo.Name, "Where " + fristKeyPropertyInfo.Name + " = " + TypeConvert.GetRealVal(ID));
+            ht.Add(firstKeyPropertyInfo.Name, ID);
+            ExecuteResult rs = this.Update(_TableName, ht, "Where " + firstKeyPropertyInfo.Name + " = @" + firstKeyPropertyInfo.Name, "Where " + firstKeyPropertyInfo.Name + " = " + TypeConvert.GetRealVal(ID));
             rs.ID = ConvertHelper.ConvertToIntWithOutNull(ID);
 
             return rs;

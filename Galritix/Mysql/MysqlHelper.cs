@@ -101,10 +101,10 @@ namespace Galritix.Mysql
         public DataSet GetDataSet(CommandType cmdType, string cmdText, params MySqlParameter[] commandParameters)
         {
             MySqlCommand cmd = new MySqlCommand();
-            MySqlConnection conn1 = new MySqlConnection(ConnectionString);
+            MySqlConnection conn = new MySqlConnection(ConnectionString);
             try
             {
-                PrepareCommand(cmd, conn1, null, cmdType, cmdText, commandParameters);
+                PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
                 var da = new MySqlDataAdapter();//使用DataSet类型直接获取返回结果集，结果集类型DataSet,而不是SqlDataReader，注意2种异常的捕获方式有区别
                 da.SelectCommand = cmd;
                 DataSet ds = new DataSet();
@@ -117,12 +117,12 @@ namespace Galritix.Mysql
                     throw new Exception("adapter.Fill error:" + ex.ToString());
                 }
                 cmd.Parameters.Clear();
-                conn1.Close();
+                conn.Close();
                 return ds;
             }
             catch(Exception ex)
             {
-                conn1.Close();
+                conn.Close();
                 throw ex;
             }
         }
