@@ -89,9 +89,7 @@ namespace Galritix.SqlServer
         public override List<FieldClass> GetTblFieldList(string dbname, string tblname)
         {
 
-            string ver = GetDataObject("select @@VERSION").ToString();
-            string sql = ver.IndexOf("- 8.00.") < 0 ? SqlServerUtil.getTableSQL_2005() : SqlServerUtil.getTableSQL_2000();
-            DataRow[] rows = GetDataTable(sql).Select("表名='" + tblname + "'");
+            DataRow[] rows = GetOleDbSchemaTable().Select("表名='" + tblname + "'");
             List<FieldClass> flist = new List<FieldClass>();
             FieldClass fieldClass;
             foreach (DataRow row in rows)
